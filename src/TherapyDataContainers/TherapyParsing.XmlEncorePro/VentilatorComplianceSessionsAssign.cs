@@ -1,0 +1,135 @@
+using System;
+using Encore.Utilities;
+using Zentevik.Obtedex.TherapyDataContainers;
+using Zentevik.Obtedex.TherapyDataContainers.DataParsing.XmlEncorePro;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyDataContainers.PTD.Events;
+using System.Xml;
+
+namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
+{
+	public class VentilatorComplianceSessionsAssign : DeviceDataAssign
+	{
+		public VentilatorComplianceSessionsAssign(XmlNode xmlNodeDeviceDataDownload, XMLDeviceDataDownload xmlDeviceDataDownload, double tzOffset)
+			: base(xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset)
+		{
+		}
+
+		public override void Assign()
+		{
+			XmlNode xmlNodeMode = null;
+			XmlNode xmlNodeSessionBeginTime = null;
+			XmlNode xmlNodeSessionEndTime = null;
+
+			DateTime dtBeginTime = DateTime.MinValue;
+			DateTime dtEndTime = DateTime.MinValue;
+			StateChangeEvent sce;
+			TimeSpan relativeTimeSpan;
+
+			int intMode = 0;
+			TherapyModes Mode = TherapyModes.Invalid;
+
+			XmlNode xmlNodeCompSessionType = null;
+			int intCompSessionType = 0;
+
+			foreach (XmlNode nodeCS in xmlNodeDeviceDataDownload)
+			{
+                switch (nodeCS.Name)
+                {
+                    case "CS":
+                        //Get the Session Type
+                        intCompSessionType = 0;
+                        xmlNodeCompSessionType = Encore.Utilities.Utility.GetChildNode(nodeCS, "CST");
+                        if (xmlNodeCompSessionType.InnerText.Trim().Length > 0)
+                        {
+                            intCompSessionType = Convert.ToInt32(xmlNodeCompSessionType.InnerText.Trim());
+
+                            xmlNodeSessionBeginTime = Encore.Utilities.Utility.GetChildNode(nodeCS, "ST");
+                            if (xmlNodeSessionBeginTime.InnerText.Trim().Length > 0)
+                            {
+                                dtBeginTime = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeSessionBeginTime.InnerText.Trim()),
+                                                                                 tzOffset);
+                            }
+                            xmlNodeMode = Encore.Utilities.Utility.GetChildNode(nodeCS, "TMT");
+
+                            if (xmlNodeMode.InnerText.Trim().Length > 0)
+                            {
+                                intMode = Convert.ToInt32(xmlNodeMode.InnerText.Trim());
+                                Mode = GetTherapyDeviceMode((EPTherapyModeTypes)intMode);
+                            }
+
+                            xmlNodeSessionEndTime = Encore.Utilities.Utility.GetChildNode(nodeCS, "ET");
+                            if (xmlNodeSessionEndTime.InnerText.Trim().Length > 0)
+                            {
+                                dtEndTime = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeSessionEndTime.InnerText.Trim()),
+                                                                               tzOffset);
+                            }
+
+                            switch ((EPComplianceSessionTypes)intCompSessionType)
+                            {
+                                case EPComplianceSessionTypes.ClassicSession:
+                                    foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession itSS in xmlDeviceDataDownload.ShortTermSessions)
+                                    {
+                                        if (Mode != TherapyModes.Invalid)
+                                        {
+                                            if ((dtBeginTime >= itSS.SessionStartTime) && (dtEndTime <= (itSS.SessionStartTime + itSS.Duration)))
+                                            {
+                                                itSS.TherapyMode = Mode;
+                                                //This is a classic session
+
+                                                relativeTimeSpan = DeviceEvent.CalcRelativeTime(itSS.SessionStartTime, dtBeginTime);
+                                                sce = new StateChangeEvent(StateChangeEventType.Start, relativeTimeSpan);
+                                                sce.Duration = dtEndTime - dtBeginTime;
+                                                itSS.AddEvent(sce);
+
+                                                sce = new StateChangeEvent(StateChangeEventType.End, relativeTimeSpan);
+                                                sce.Duration = dtEndTime - dtBeginTime;
+                                                itSS.AddEvent(sce);
+
+                                                ClassicComplianceEventLogAssign complianceSession
+                                                = new ClassicComplianceEventLogAssign
+                                                      (xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset, nodeCS, itSS, itSS.SessionStartTime,
+                                                       (EPComplianceSessionTypes)intCompSessionType);
+                                                complianceSession.Assign();
+                                                break;
+                                            }
+                                        }
+                                    }
+                                    break;
+                                case EPComplianceSessionTypes.ClassicWithConnects:
+                                    foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession itSS in xmlDeviceDataDownload.ShortTermSessions)
+                                    {
+                                        if (Mode != TherapyModes.Invalid)
+                                        {
+                                            if ((dtBeginTime >= itSS.SessionStartTime) && (dtEndTime <= (itSS.SessionStartTime + itSS.Duration)))
+                                            {
+                                                itSS.TherapyMode = Mode;
+                                                //This is a Classic with Connects
+
+                                                relativeTimeSpan = DeviceEvent.CalcRelativeTime(itSS.SessionStartTime, dtBeginTime);
+                                                sce = new StateChangeEvent(StateChangeEventType.Start, relativeTimeSpan);
+                                                sce.Duration = dtEndTime - dtBeginTime;
+                                                itSS.AddEvent(sce);
+
+                                                ClassicComplianceEventLogAssign complianceSession
+                                                = new ClassicComplianceEventLogAssign
+                                                      (xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset, nodeCS, itSS, itSS.SessionStartTime,
+                                                       (EPComplianceSessionTypes)intCompSessionType);
+                                                complianceSession.Assign();
+                                                break;
+                                            }
+                                        }
+                                    }
+                                    break;
+                                default:
+                                    break;
+                            }
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
+{
+	public interface IAssign
+	{
+		void Assign();
+	}
+}

@@ -1,0 +1,249 @@
+namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
+{
+    using System.Xml;
+    using System.Collections.Generic;
+
+    using Zentevik.Obtedex.TherapyDataContainers.PTD;
+    using Zentevik.Obtedex.TherapyDataContainers;
+    using Zentevik.Obtedex.TherapyDataContainers.Exception;
+
+    using Encore.Utilities;
+    using Zentevik.Obtedex.TherapyDataContainers.DataParsing.XmlEncorePro;
+    using Zentevik.Obtedex.TherapyParsing.Common;
+
+    public class PatientAlarmParser : TherapyDataAssignBase
+    {
+        public PatientAlarmParser(XmlNode xmlNodeDeviceDataDownload, XMLDeviceDataDownload xmlDeviceDataDownload, double tzOffset)
+            : base(xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset)
+        {
+        }
+
+        // Parses:
+        //   PatientAlarms
+        //   DeviceAlarms
+        //   ForcedRestartEvents
+        //   ElectricalTestFailures
+        //   SensorParameterFailure
+        //   SafetyCheckFailures
+        public void ParsePatientAlarms(XmlNode xmlNodeParent2, TherapySession therapySessionContainer)
+        {
+            
+            XmlNode xmlNodePatientAlarmsRecordings = Utility.GetChildNode(xmlNodeParent2, "PatientAlarms");
+            if (xmlNodePatientAlarmsRecordings != null)
+            {
+                AssignPatientAlarms(xmlNodePatientAlarmsRecordings.ChildNodes, therapySessionContainer);
+            }
+
+            XmlNode xmlNodeDeviceAlarms = Utility.GetChildNode(xmlNodeParent2, "DeviceAlarms");
+            if (xmlNodeDeviceAlarms != null)
+            {
+                AssignDeviceAlarms(xmlNodeDeviceAlarms.ChildNodes, therapySessionContainer);
+            }
+
+            XmlNode nodeForcedRestartEvents = Utility.GetChildNode(xmlNodeParent2, "ForcedRestartEvent");
+            XmlNode nodeElectricalTestFailures = Utility.GetChildNode(xmlNodeParent2, "ElectricalTestFailure");
+            XmlNode nodeSensorParameterFailures = Utility.GetChildNode(xmlNodeParent2, "SensorParameterFailure");
+            XmlNode nodeSafetyCheckFailures = Utility.GetChildNode(xmlNodeParent2, "SafetyCheckFailure");
+
+            int tempItem = 0;
+            Patient_Alarm pa = null;
+            List<Patient_Alarm> list = null;
+
+            // Forced Restart Events
+            if (nodeForcedRestartEvents != null)
+            {
+                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeForcedRestartEvents, "ForcedRestartCount"));
+                if (tempItem > 0)
+                {
+                    list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ForcedRestartEvents] as List<Patient_Alarm>;
+
+                    pa = new Patient_Alarm();
+                    pa.Severity = 3;
+                    pa.AlarmCode = "54113";
+                    list.Add(pa);
+                }
+            }
+
+            // Electrical Test Failures
+            if (nodeElectricalTestFailures != null)
+            {
+                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeElectricalTestFailures, "ElectricalTestFailureCount"));
+                if (tempItem > 0)
+                {
+                    list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ElectricalTestFailures] as List<Patient_Alarm>;
+
+                    pa = new Patient_Alarm();
+                    pa.Severity = 3;
+                    pa.AlarmCode = "5012";
+                    list.Add(pa);
+                }
+            }
+
+            // Sensor Parameter Failure
+            if (nodeSensorParameterFailures != null)
+            {
+                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeSensorParameterFailures, "SensorParameterFailureCount"));
+                if (tempItem > 0)
+                {
+                    list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.SensorParameterFailures] as List<Patient_Alarm>;
+
+                    pa = new Patient_Alarm();
+                    pa.Severity = 3;
+                    pa.AlarmCode = "5012";
+                    list.Add(pa);
+                }
+            }
+
+
+            // SafetyCheckFailures
+            if (nodeSafetyCheckFailures != null)
+            {
+                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeSafetyCheckFailures, "SafetyCheckFailureCount"));
+                if (tempItem > 0)
+                {
+                    list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.SafetyCheckFailures] as List<Patient_Alarm>;
+
+                    pa = new Patient_Alarm();
+                    pa.Severity = 3;
+                    pa.AlarmCode = "5012";
+                    list.Add(pa);
+                }
+            }
+        }
+
+        // Parses:
+        //   Pressure Valve Malfunction
+        //   Autorelease Tilt
+        //   Setup Alarm
+        //   Low minute ventilation
+        //   Hyperventilation
+        //   High Leak
+        //   Low Battery
+        //   Apnea Alarm
+        //   Reserved – Internal Test
+        private void AssignPatientAlarms(XmlNodeList xmlNodeList, TherapySession therapySessionContainer)
+        {
+            int tempItem;
+            List<Patient_Alarm> list = null;           
+            Patient_Alarm pa = null;
+
+            
+            //  PatientAlarms
+            foreach (XmlNode nodePatientAlarm in xmlNodeList)
+            {
+                switch (nodePatientAlarm.Name)
+                {
+                    case "PressureValveMalfunction":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+
+                        if (tempItem > 0)
+                        {                                                                                                         
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.PressureValveMalfunction] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                           
+                        }
+                        break;
+                    case "AutoReleaseTilt":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {                                                        
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.AutoReleaseTilt] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                           
+                        }
+                        break;
+                    case "SetupAlarm":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.SetupAlarm] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                           
+                        }
+                        break;
+                    case "LowMinuteVentilation":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.LowMinuteVentilation] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                           
+                        }
+                        break;
+                    case "Hyperventilation":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.Hyperventilation] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                           
+                        }
+                        break;
+                    case "HighLeak":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.HighLeak] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                            
+                        }
+                        break;
+                    case "LowBattery":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.LowBattery] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                            
+                        }
+                        break;
+                    case "ApneaAlarm":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ApneaAlarm] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                                                        
+                        }
+                        break;
+                    case "ReservedInternalTest":
+                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (tempItem > 0)
+                        {
+                            list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ReservedInternalTest] as List<Patient_Alarm>;
+
+                            pa = new Patient_Alarm();
+                            pa.Severity = 3;
+                            pa.AlarmCode = "55111";
+                            list.Add(pa);                           
+                        }
+                        break;
+                }
+            }
+        }
+    }
+}
