@@ -15,6 +15,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
     {
         public enum ImportVersions
         {
+            Unknown = 0,
             EncorePro15 = 1
 
         }
@@ -40,7 +41,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 // assign IDeviceDataFormat
                 XmlNode xmlNodeEDIImport = Utility.GetChildNode(xmlDataDownload, "EDI_Import");
 
-                if (xmlNodeEDIImport.Attributes["UTCBias"].Value.Trim().Length > 0)
+                if (xmlNodeEDIImport.Attributes["UTCBias"] != null && xmlNodeEDIImport.Attributes["UTCBias"].Value.Trim().Length > 0)
                 {
                     tzOffset = Utility.GetSafeDouble(xmlNodeEDIImport.Attributes["UTCBias"].Value.Trim());
                 }

@@ -245,5 +245,23 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 }
             }
         }
+
+        // Parses each counted device alarm into the DeviceAlarms list
+        private void AssignDeviceAlarms(XmlNodeList xmlNodeList, TherapySession therapySessionContainer)
+        {
+            List<Patient_Alarm> list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.DeviceAlarms] as List<Patient_Alarm>;
+            Patient_Alarm pa = null;
+
+            foreach (XmlNode nodeDeviceAlarm in xmlNodeList)
+            {
+                if (Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeDeviceAlarm, "Count")) > 0)
+                {
+                    pa = new Patient_Alarm();
+                    pa.Severity = 3;
+                    pa.AlarmCode = nodeDeviceAlarm.Name;
+                    list.Add(pa);
+                }
+            }
+        }
     }
 }

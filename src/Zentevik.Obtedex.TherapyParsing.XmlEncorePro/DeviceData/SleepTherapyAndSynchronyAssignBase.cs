@@ -167,5 +167,10 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 }
             }
         }
+
+        protected void AssignClinicalPanel(XmlNode xmlNodeClinicalPanel, TherapySession therapySession, SourceCategories sourceCategory, DeviceDataSource dataSource)
+        {
+            therapySession.DataSource = dataSource;
+        }
     }
 }

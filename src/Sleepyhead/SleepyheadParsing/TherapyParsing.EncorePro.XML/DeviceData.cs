@@ -14,6 +14,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             this.importVersion = importVersion;
             this.interactionType = interactionType;
             this.tzOffset = tzOffset;
+            this.TZBias = tzOffset;
         }
 
         public DeviceDataFactory.ImportVersions ImportVersionType
