@@ -1,0 +1,78 @@
+using System;
+using System.Linq;
+using Xunit;
+using Zentevik.Obtedex.TherapyDataContainers;
+using Zentevik.Obtedex.TherapyDataContainers.DataParsing.XmlEncorePro;
+using Zentevik.Obtedex.TherapyDataContainers.PTD;
+using Zentevik.Obtedex.TherapyDataContainers.PTD.Events;
+using Zentevik.Obtedex.TherapyDataContainers.PTD.Statistics.Histogram;
+using Zentevik.Obtedex.TherapyDataContainers.PTD.Statistics.SessionSummary;
+
+namespace EncoreProImport.Tests
+{
+    public class SleepTherapyImportTests
+    {
+        [Fact]
+        public void SleepTherapyDownloadImportsSummariesAndProfileEvents()
+        {
+            XMLDeviceDataDownload download = TestData.Import(TestData.Load("SleepTherapy.xml"));
+
+            Assert.Equal(DeviceDataSource.SleepTherapy, download.DataSource);
+            Assert.Equal(2, download.ShortTermSessions.Count);
+            TherapySession first = download.ShortTermSessions[0];
+            Assert.Equal(TherapyModes.CPAP, first.TherapyMode);
+            Assert.Equal(TherapyModes.BiLevel, download.ShortTermSessions[1].TherapyMode);
+
+            SleepTrendSummary summary = TestData.Statistic<SleepTrendSummary>(first);
+            Assert.Equal(5F, summary.ApneaIndex);
+            Assert.Equal(4F, summary.HypopneaIndex);
+            Assert.Equal(TimeSpan.FromMinutes(3), summary.MinutesVarBreathing);
+            Assert.Equal(TimeSpan.FromSeconds(40), summary.SecondsApnea);
+            Assert.Equal(10F, summary.LastCPAPpressure);
+            Assert.Equal(9.5F, summary.AveragePressure);
+            Assert.Equal(7F, summary.ninetyPctEPAP);
+            Assert.Equal(12F, TestData.Statistic<SleepTrendSummary>(download.ShortTermSessions[1]).LastIPAPpressure);
+
+            HistogramCountersAtPressure counters = first.PressureHistogram.CountersAtPressure.Single();
+            Assert.Equal(7200U, counters.FindCounterInHistogram(HistogramCounterTypes.UseTime).Value);
+            Assert.Equal(3U, counters.FindCounterInHistogram(HistogramCounterTypes.ObstructiveApnea).Value);
+
+            // connect and disconnect for the profile (CST 4) and the classic CS, then the profile's CEs
+            Assert.Equal(new[] { StateChangeEventType.ClassicSessionConnect, StateChangeEventType.ClassicSessionDisconnect, StateChangeEventType.ClassicSessionConnect, StateChangeEventType.ClassicSessionDisconnect },
+                first.EventLog.OfType<StateChangeEvent>().Select(e => e.Type));
+            // CE 7 (IPAP) in a CPAP session is a CPAP pressure change
+            PressureChangeEvent pressure = first.EventLog.OfType<PressureChangeEvent>().Single();
+            Assert.Equal(PressureChangeEventType.CPAPPressureChange, pressure.Type);
+            Assert.Equal(11F, pressure.Pressure);
+            Assert.Equal(new TimeSpan(1, 15, 0), pressure.EventRelativeTime);
+            Assert.Equal(TherapyEventType.Hypopnea, first.EventLog.OfType<TherapyEvent>().Single().Type);
+        }
+
+        [Fact]
+        public void SleepTherapy3DownloadImportsSummary2AndProfileEvents()
+        {
+            XMLDeviceDataDownload download = TestData.Import(TestData.Load("SleepTherapy2.xml"));
+
+            Assert.Equal(DeviceDataSource.SleepTherapy3, download.DataSource);
+            Assert.Equal(SourceCategories.StandardRAD, download.DataSourceCategory);
+            TherapySession session = download.ShortTermSessions.Single();
+            Assert.Equal(TherapyModes.AutoCPAP, session.TherapyMode);
+
+            SleepTrendSummary2 summary = TestData.Statistic<SleepTrendSummary2>(session);
+            Assert.Equal(3U, summary.HumidifierSetting);
+            Assert.Equal(2F, summary.FlexSetting);
+            Assert.Equal(1U, summary.RampActivation);
+            Assert.Equal(10F, summary.CPAPSetting);
+            Assert.Equal(6F, summary.MinAPAPSetting);
+            Assert.Equal(14F, summary.MaxAPAPSetting);
+            Assert.Equal(4F, summary.ApneaIndex);
+            Assert.Equal(600U, session.PressureHistogram.CountersAtPressure.Single().FindCounterInHistogram(HistogramCounterTypes.UseTime).Value);
+
+            TherapyEvent apnea = session.EventLog.OfType<TherapyEvent>().Single();
+            Assert.Equal(TherapyEventType.ObstructiveApnea, apnea.Type);
+            Assert.Equal(new TimeSpan(3, 20, 0), apnea.EventRelativeTime);
+
+            Assert.Equal(DeviceDataSource.SleepTherapy2, TestData.Import(TestData.Load("SleepTherapy2.xml", "<InteractionType>37<", "<InteractionType>36<")).DataSource);
+        }
+    }
+}
