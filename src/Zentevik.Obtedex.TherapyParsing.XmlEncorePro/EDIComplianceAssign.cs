@@ -58,6 +58,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                     {
                         if (xmlNodeInteractionParent.Name == "Interaction" && xmlNodeInteractionParent.HasChildNodes)
                         {
+                            guidInteraction = System.Guid.Empty;
                             if (xmlNodeInteractionParent.Attributes["InteractionGUID"].Value.Trim().Length > 0)
                             {
                                 guidInteraction = new System.Guid(xmlNodeInteractionParent.Attributes["InteractionGUID"].Value);

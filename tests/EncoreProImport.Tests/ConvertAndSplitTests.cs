@@ -54,6 +54,13 @@ namespace EncoreProImport.Tests
             XMLImportException exception = Assert.Throws<XMLImportException>(
                 () => new EDIComplianceAssign(noGuid.DocumentElement, interactions, downloads, 60).Assign());
             Assert.Equal(XMLImportException.ErrorCodes.UnableToAssigninteraction, exception.ErrorCode);
+
+            // a phone-in with an empty GUID after an interaction with one gets no GUID of another
+            interactions.Clear();
+            XmlDocument emptyGuid = TestData.Load("Split.xml", "5a6b7c8d-9e0f-4a1b-8c2d-3e4f5a6b7c80", string.Empty,
+                "UTCBias=\"60\">", "UTCBias=\"60\"><Interaction InteractionGUID=\"0f0e0d0c-0b0a-4908-8706-050403020100\"><InteractionType>3</InteractionType></Interaction>");
+            new EDIComplianceAssign(emptyGuid.DocumentElement, interactions, downloads, 60).Assign();
+            Assert.Equal(Guid.Empty.ToString(), Assert.Single(interactions).EntityId);
         }
     }
 }

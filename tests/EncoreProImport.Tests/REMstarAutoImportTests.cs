@@ -65,6 +65,11 @@ namespace EncoreProImport.Tests
             Assert.Equal(TimeSpan.FromMinutes(90), pressure.EventRelativeTime);
             Assert.Equal(25F, first.EventLog.OfType<FlowEvent>().Single().Value);
             Assert.Empty(second.EventLog);
+
+            // a histogram row of an unknown pressure type is skipped, the others stay
+            download = TestData.Import(TestData.Load("REMstarAuto.xml", "<P>8</P><PT>1</PT>", "<P>8</P><PT>4</PT>"));
+            Assert.Equal(2, download.ShortTermSessions[0].PressureHistogram.CountersAtPressure.Count);
+            Assert.Empty(download.ShortTermSessions[1].PressureHistogram.CountersAtPressure);
         }
     }
 }

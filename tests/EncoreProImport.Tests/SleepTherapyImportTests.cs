@@ -46,6 +46,10 @@ namespace EncoreProImport.Tests
             Assert.Equal(11F, pressure.Pressure);
             Assert.Equal(new TimeSpan(1, 15, 0), pressure.EventRelativeTime);
             Assert.Equal(TherapyEventType.Hypopnea, first.EventLog.OfType<TherapyEvent>().Single().Type);
+
+            // a STEL without a mode has no summary of its own
+            download = TestData.Import(TestData.Load("SleepTherapy.xml", "<TMT>3</TMT><AI>", "<AI>"));
+            Assert.Empty(download.ShortTermSessions[1].Statistics);
         }
 
         [Fact]
@@ -73,6 +77,10 @@ namespace EncoreProImport.Tests
             Assert.Equal(new TimeSpan(3, 20, 0), apnea.EventRelativeTime);
 
             Assert.Equal(DeviceDataSource.SleepTherapy2, TestData.Import(TestData.Load("SleepTherapy2.xml", "<InteractionType>37<", "<InteractionType>36<")).DataSource);
+
+            // a STEL2 without a mode gets no summary, only its histogram
+            session = TestData.Import(TestData.Load("SleepTherapy2.xml", "<TMT>5</TMT><VBM>", "<VBM>")).ShortTermSessions.Single();
+            Assert.IsType<PressureHistogram>(Assert.Single(session.Statistics));
         }
     }
 }

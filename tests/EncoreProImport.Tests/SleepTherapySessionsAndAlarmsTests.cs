@@ -18,15 +18,21 @@ namespace EncoreProImport.Tests
         public void ParseSleepTherapySessionsAddsASessionPerSleepTherapyData()
         {
             DeviceData download = NewDownload();
-            IDictionary<string, TherapySetting> settings = new Dictionary<string, TherapySetting>();
+            TherapySetting deviceSetting = new TherapySetting("Device", "General");
+            IDictionary<string, TherapySetting> settings = new Dictionary<string, TherapySetting> { { "General", deviceSetting } };
             System.Xml.XmlNode node = TestData.Load("SleepTherapySessions.xml").DocumentElement;
 
             new SleepTherapyAndSynchronyAssignBase(node, download, 0).ParseSleepTherapySessions(node, settings);
 
             Assert.Equal(2, download.ShortTermSessions.Count);
             TherapySession first = download.ShortTermSessions[0];
-            Assert.Same(settings, first.Settings);
-            Assert.Equal("4", settings["SleepComfortFeaturesSettings"].Values["HumidifierSetting"]);
+            TherapySession second = download.ShortTermSessions[1];
+            Assert.Equal(new[] { 0, 1 }, download.ShortTermSessions.Select(s => s.SessionNumber));
+            // each session has the device's settings and its own comfort settings; the device's stay as they were
+            Assert.Same(deviceSetting, second.Settings["General"]);
+            Assert.Equal("3", first.Settings["SleepComfortFeaturesSettings"].Values["HumidifierSetting"]);
+            Assert.Equal("4", second.Settings["SleepComfortFeaturesSettings"].Values["HumidifierSetting"]);
+            Assert.Single(settings);
             Assert.Equal(DeviceDataSource.SleepTherapy, first.DataSource);
             Assert.Equal(7, first.StopValidTherapy);
             Assert.Equal(
@@ -34,7 +40,7 @@ namespace EncoreProImport.Tests
                 first.AllSessionValues.Select(v => v.DataType));
             Assert.Equal(new[] { 7, 25200, 8, 28800, 2, 4 }, first.AllSessionValues.Select(v => v.Value));
             Assert.Equal(new System.DateTime(2026, 1, 6), first.AllSessionValues[4].SessionDate);
-            Assert.Equal(21600, download.ShortTermSessions[1].AllSessionValues[1].Value);
+            Assert.Equal(21600, second.AllSessionValues[1].Value);
         }
 
         [Fact]

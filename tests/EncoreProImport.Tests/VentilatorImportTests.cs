@@ -42,6 +42,12 @@ namespace EncoreProImport.Tests
             Assert.Equal(20F, leak.Value);
             Assert.Equal(TimeSpan.FromHours(5), leak.Duration);
             Assert.Equal(6, first.EventLog.Count);
+
+            // a VCEL without a mode has no summary of its own; an apnea CE outlives the conversion
+            download = TestData.Import(TestData.Load("Ventilator.xml", "<TMT>9</TMT><ABR>12</ABR>", "<ABR>12</ABR>",
+                "<CE><CET>13</CET><ST>2026-01-05T23:00:00</ST>", "<CE><CET>18</CET><ST>2026-01-05T23:30:00</ST><ET></ET><V></V></CE><CE><CET>13</CET><ST>2026-01-05T23:00:00</ST>"));
+            Assert.Empty(download.ShortTermSessions[1].Statistics);
+            Assert.Equal(TherapyEventType.ObstructiveApnea, download.ShortTermSessions[0].EventLog.OfType<TherapyEvent>().Single().Type);
         }
 
         [Fact]
@@ -68,6 +74,9 @@ namespace EncoreProImport.Tests
             PressureChangeEvent[] pressures = session.EventLog.OfType<PressureChangeEvent>().ToArray();
             Assert.Equal(new[] { 15F, 17F }, pressures.Select(e => e.Pressure));
             Assert.Equal(new[] { TimeSpan.FromHours(2), TimeSpan.FromHours(2.5) }, pressures.Select(e => e.Duration));
+
+            // a C12CEL without a mode gets no summary
+            Assert.Empty(TestData.Import(TestData.Load("CDB12.xml", "<TMT>21</TMT><ABR>", "<ABR>")).ShortTermSessions.Single().Statistics);
         }
     }
 }

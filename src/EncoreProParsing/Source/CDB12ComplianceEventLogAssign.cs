@@ -200,9 +200,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 {
                                     ventTrend2.CSR = System.Convert.ToUInt32(xmlNodeCI.InnerText.Trim());
                                 }
-                            }
 
-                            tSession.AddStatistics(ventTrend2);
+                                tSession.AddStatistics(ventTrend2);
+                            }
 
                             if (tSession != null)
                             {

@@ -113,8 +113,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 {
                                     vrs.AvgExhaledTidal = Convert.ToSingle(xmlNodeAvgExhaledTidal.InnerText.Trim());
                                 }
+                                therapySession.AddStatistics(vrs);
                             }
-                            therapySession.AddStatistics(vrs);
 
                             if (therapySession != null)
                             {

@@ -264,8 +264,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                     }
                                 }
 
+                                therapySession.AddStatistics(therapySummary);
                             }
-                            therapySession.AddStatistics(therapySummary);
                             if (therapySession != null)
                             {
                                 if (therapySummaryList == null)
@@ -493,8 +493,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                     }
                                 }
 
+                                therapySession.AddStatistics(therapySummary);
                             }
-                            therapySession.AddStatistics(therapySummary);
                             if (therapySession != null)
                             {
                                 if (therapySummaryList == null)

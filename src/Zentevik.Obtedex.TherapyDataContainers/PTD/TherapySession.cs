@@ -35,8 +35,12 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PTD
         public TherapySession(int sessionNumber, InteractionTypes interactionType, string clinicalPanelResource, IDictionary<string, TherapySetting> settings)
             : this(DateTime.MinValue)
         {
+            this.SessionNumber = sessionNumber;
             this.Settings = settings;
         }
+
+        /// <summary>The number of a clinical panel's session, in the order read</summary>
+        public int SessionNumber { get; private set; }
 
         public DateTime SessionStartTime { get; private set; }
 

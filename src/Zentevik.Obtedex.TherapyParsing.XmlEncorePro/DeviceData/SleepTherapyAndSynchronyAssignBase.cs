@@ -40,7 +40,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             // parse the session settings by creating a new TherapySetting list for each set parsed off the xmlNodeSleepTherapyData2 node
                             
                             // general device setting are copied to each new profile session
-                            IDictionary<string, TherapySetting> sleepTherapyAndSynchronySessionSettings = deviceSettings;
+                            IDictionary<string, TherapySetting> sleepTherapyAndSynchronySessionSettings = new Dictionary<string, TherapySetting>(deviceSettings);
                             TherapySetting therapySettingSleepComfortFeatures = null;
 
                             setName = "SleepComfortFeaturesSettings";
@@ -72,7 +72,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             }
 
                             // create a TherapySession container out of the therapy data found thus far 
-                            TherapySession therapySessionContainer = new TherapySession(sessionNumber, InteractionTypes.SleepTherapyComplianceDownload, DeviceConstants.ClinicalPanelSleepTherapyResource, sleepTherapyAndSynchronySessionSettings);
+                            TherapySession therapySessionContainer = new TherapySession(sessionNumber++, InteractionTypes.SleepTherapyComplianceDownload, DeviceConstants.ClinicalPanelSleepTherapyResource, sleepTherapyAndSynchronySessionSettings);
                             Session session = null;
                             SessionInfo sessionInfoContainer = null;
 

@@ -200,6 +200,11 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         break;
                 }
 
+                if (null == histogramCountersAtPressure)
+                {
+                    return null;
+                }
+
                 //SAP tag
                 xmlNode = Utility.GetChildNode(xmlNodeHistogramData, "SAP");
                 if (null != xmlNode)

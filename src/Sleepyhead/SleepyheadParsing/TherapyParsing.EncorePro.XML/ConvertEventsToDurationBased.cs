@@ -24,7 +24,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                     IList<PTE.DeviceEvent> newDeviceEvents = new List<PTE.DeviceEvent>();
                     foreach (PTE.DeviceEvent deviceEvent in therapySession.EventLog)
                     {
-                        if (deviceEvent.EventType == PT.DeviceEventCategory.StateChange || deviceEvent.EventType == PT.DeviceEventCategory.IPAPMinMax)
+                        if (deviceEvent.EventType == PT.DeviceEventCategory.StateChange || deviceEvent.EventType == PT.DeviceEventCategory.IPAPMinMax || deviceEvent.EventType == PT.DeviceEventCategory.Therapy)
                         {
                             newDeviceEvents.Add(deviceEvent);
                         }

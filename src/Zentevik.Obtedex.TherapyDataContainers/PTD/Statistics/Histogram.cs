@@ -98,9 +98,15 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PTD.Statistics.Histogram
             get { return this.countersAtPressure; }
         }
 
+        /// <summary>
+        /// Adds a row; null, the parse of a row with no known pressure, adds none.
+        /// </summary>
         public void Add(HistogramCountersAtPressure counters)
         {
-            this.countersAtPressure.Add(counters);
+            if (counters != null)
+            {
+                this.countersAtPressure.Add(counters);
+            }
         }
     }
 }
