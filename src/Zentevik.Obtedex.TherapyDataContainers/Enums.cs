@@ -32,13 +32,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers
         PCwithAVAPS,
         ASV,
         Synchrony_Cpap,
-        Synchrony_Bpap,
-
-        // the "no mode" value under the names the parsing classes test
-        None = Unknown,
-        none = Unknown,
-        Undefined = Unknown,
-        Invalid = Unknown
+        Synchrony_Bpap
     }
 
     /// <summary>

@@ -45,7 +45,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             XmlNode xmlNodeHI = null;
             XmlNode xmlNodeCI = null;
             int iValue = 0;
-            TherapyModes tMode = TherapyModes.Undefined;
+            TherapyModes tMode = TherapyModes.Unknown;
             DateTime sessionStartTime = DateTime.MinValue;
             DateTime sessionEndTime = DateTime.MinValue;
             TimeSpan sessionDuration = TimeSpan.MinValue;

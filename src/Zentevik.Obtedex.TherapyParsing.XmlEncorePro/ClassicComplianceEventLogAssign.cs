@@ -74,7 +74,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 therapySession = new TherapySession(sessionStartTime);
                             }
                             if (epComplianceSessionType == EPComplianceSessionTypes.ClassicWithConnects ||
-                                iCET != (int)DeviceDataAssign.EPComplianceEventTypes.DataConnection_End) // skip on remote upload ending
+                                iCET != (int)DeviceDataAssign.EPComplianceEventTypes.PatientConnect) // skip on remote upload ending
                             {
                                 AddComplianceEvent(therapySession, iCET, sessionStartTime, dtST1, dtET1, fVal);
                             }

@@ -71,7 +71,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 if (xmlNodeCST.Name == "CST" && xmlNodeCST.InnerText.Trim().Length > 0)
                                 {
                                     iCST = System.Convert.ToInt32(xmlNodeCST.InnerText.Trim());
-                                    if (iCST == (int)DeviceDataAssign.EPComplianceSessionTypes.Classic)
+                                    if (iCST == (int)DeviceDataAssign.EPComplianceSessionTypes.ClassicSession)
                                     {
                                         // Create the device state events if we have an Off - On event
                                         stateChangeEvent = new StateChangeEvent(StateChangeEventType.Off, System.TimeSpan.FromSeconds(0) );
@@ -117,7 +117,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                                     dtET2 = Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeET2.InnerText.Trim()), tzOffset);
                                                 }
 
-                                                if (iCET2 == (int)DeviceDataAssign.EPComplianceEventTypes.DataConnection_End)
+                                                if (iCET2 == (int)DeviceDataAssign.EPComplianceEventTypes.PatientConnect)
                                                 {
                                                     relativeTime = DeviceEvent.CalcRelativeTime(tSession.SessionStartTime, dtST2);
                                                     stateChangeEvent = new StateChangeEvent(StateChangeEventType.On, relativeTime);
@@ -131,7 +131,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 }
                             }
 
-                            if (tSession != null && tSession.TherapyMode != TherapyModes.Undefined)
+                            if (tSession != null && tSession.TherapyMode != TherapyModes.Unknown)
                             {
                                 if (shortTermSessions == null)
                                 {
@@ -178,7 +178,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         {
                             iCET = System.Convert.ToInt32(xmlNodeCET.InnerText.Trim());
                         }
-                        if (iCET != (int)DeviceDataAssign.EPComplianceEventTypes.DataConnection_End)
+                        if (iCET != (int)DeviceDataAssign.EPComplianceEventTypes.PatientConnect)
                         {
                             xmlNodeST1 = node.GetChildNode("ST");
                             if (xmlNodeST1.InnerText.Trim().Length > 0)
@@ -228,7 +228,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             for (int i = 0; i < events.Count - 1 && !found; i++)
             {
                 DeviceEvent ev = events[i];
-                if (ev.EventType == DeviceEventCategory.SettingChange)
+                if (ev.EventType == DeviceEventCategory.Setting)
                 {
                     SettingsChangeEvent sevent = ev as SettingsChangeEvent;
                     if (sevent.Type == SettingsChangeEventType.New)

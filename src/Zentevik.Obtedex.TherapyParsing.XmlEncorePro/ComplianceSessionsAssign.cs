@@ -25,7 +25,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             PTE.StateChangeEvent stateChangeEvent;
             TimeSpan relativeTime;
             int therapyModeInt = 0;
-            PDC.TherapyModes enabledTherapy = (PDC.TherapyModes)PDC.TherapyModes.none;
+            PDC.TherapyModes enabledTherapy = (PDC.TherapyModes)PDC.TherapyModes.Unknown;
             XmlNode xmlNodeComplsncSesTyp = null;
             XmlNode xmlNodeComplsncEventTypeTm = null;
             XmlNode xmlNodecomplsncEventStartTm = null;
@@ -64,7 +64,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 case DeviceDataAssign.EPComplianceSessionTypes.ClassicSession:
                                     foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (enabledTherapy != PDC.TherapyModes.none && utcTmComplsncSessionStartTm >= therapySession.SessionStartTime && utcTmComplsncSessionEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
+                                        if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncSessionStartTm >= therapySession.SessionStartTime && utcTmComplsncSessionEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
                                         {
                                             therapySession.TherapyMode = enabledTherapy;
 
@@ -83,7 +83,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 case DeviceDataAssign.EPComplianceSessionTypes.ClassicWithConnects:
                                     foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (enabledTherapy != PDC.TherapyModes.none && utcTmComplsncSessionStartTm >= therapySession.SessionStartTime && utcTmComplsncSessionEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
+                                        if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncSessionStartTm >= therapySession.SessionStartTime && utcTmComplsncSessionEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
                                         {
                                             therapySession.TherapyMode = enabledTherapy;
                                             relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncSessionStartTm);
@@ -121,7 +121,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                                     case 34:
                                                         foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                                         {
-                                                            if (enabledTherapy != PDC.TherapyModes.none && utcTmComplsncEventStartTm >= therapySession.SessionStartTime && utcTmComplsncEventEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
+                                                            if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncEventStartTm >= therapySession.SessionStartTime && utcTmComplsncEventEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
                                                             {
                                                                 therapySession.TherapyMode = enabledTherapy;
                                                                 relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncEventStartTm);

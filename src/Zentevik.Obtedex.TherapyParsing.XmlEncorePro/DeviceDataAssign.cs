@@ -187,8 +187,6 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             MinIPAPSetting = 33,
             /// <summary>Patient connect event</summary>
             PatientConnect = 34,
-            /// <summary>End of a data connection (remote upload): the patient connect event</summary>
-            DataConnection_End = PatientConnect,
             /// <summary>Breath rate setting change event</summary>
             BreathRateSetting = 35,
             /// <summary>Average breath rate event</summary>
@@ -248,8 +246,6 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
         {
             /// <summary>Represents a Classic traditional session</summary>
             ClassicSession = 1,
-            /// <summary>Represents a Classic traditional session</summary>
-            Classic = ClassicSession,
             /// <summary>Represents a REM Star Auto profile</summary>
             RemstarAutoProfile = 2,
             /// <summary>Represents a SleepLink compliance session</summary>

@@ -95,7 +95,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             StateChangeEvent stateChangeEventForTurnOff;
             TimeSpan tsEventRelativeTime;
             int iTherapyModeTypeCode = 0;
-            TherapyModes ecTherapyMode = TherapyModes.None;
+            TherapyModes ecTherapyMode = TherapyModes.Unknown;
             XmlNode xmlNodeEventType = null;
             int iComplianceEventType = 0;
             IList<StateChangeEvent> turnOnList = new List<StateChangeEvent>();
@@ -133,7 +133,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             {
                                 foreach (TherapySession therapySession in this.xmlDeviceDataDownload.ShortTermSessions)
                                 {
-                                    if (ecTherapyMode != TherapyModes.None &&
+                                    if (ecTherapyMode != TherapyModes.Unknown &&
                                         dtComplianceSessionStartTime >= therapySession.SessionStartTime &&
                                         dtComplianceSessionStartTime <= therapySession.SessionStartTime.Add(therapySession.Duration))
                                     {
@@ -203,7 +203,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             StateChangeEvent stateChangeEventForTurnOff;
             TimeSpan tsEventRelativeTime;
             int iTherapyModeTypeCode = 0;
-            TherapyModes ecTherapyMode = TherapyModes.None;
+            TherapyModes ecTherapyMode = TherapyModes.Unknown;
 
             XmlNode xmlNodeConnectSession = null;
             XmlNode xmlNodeConnectSessionStartTime = null;
@@ -246,7 +246,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 
                             foreach (TherapySession therapySession in this.xmlDeviceDataDownload.ShortTermSessions)
                             {
-                                if (ecTherapyMode != TherapyModes.None &&
+                                if (ecTherapyMode != TherapyModes.Unknown &&
                                     dtComplianceSessionStartTime >= therapySession.SessionStartTime &&
                                     dtComplianceSessionEndTime <= therapySession.SessionStartTime.Add(therapySession.Duration))
                                 {
@@ -321,7 +321,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                     {
                                         foreach (TherapySession therapySession in this.xmlDeviceDataDownload.ShortTermSessions)
                                         {
-                                            if (ecTherapyMode != TherapyModes.None &&
+                                            if (ecTherapyMode != TherapyModes.Unknown &&
                                                 dtConnectSessionStartTime >= therapySession.SessionStartTime &&
                                                 dtConnectSessionEndTime <= therapySession.SessionStartTime.Add(therapySession.Duration))
                                             {

@@ -40,7 +40,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             DateTime dtComplianceSessionEndTime = DateTime.MinValue;
             int iTherapyModeTypeCode = 0;
             TherapySession therapySession;
-            TherapyModes ecTherapyMode = TherapyModes.None;
+            TherapyModes ecTherapyMode = TherapyModes.Unknown;
             int shortTermSessionIndex;
             bool bIsFound;
             XmlNode xmlNodeComplianceEvenType = null;
@@ -74,7 +74,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
 
                         EPComplianceSessionTypes sessionType = (EPComplianceSessionTypes)iComplianceSessionEventType;
-                        if (sessionType == EPComplianceSessionTypes.RemstarAutoProfile && ecTherapyMode != TherapyModes.None)
+                        if (sessionType == EPComplianceSessionTypes.RemstarAutoProfile && ecTherapyMode != TherapyModes.Unknown)
                         {
                             shortTermSessionIndex = 0;
                             bIsFound = false;

@@ -78,7 +78,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 
                                             foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.Events.DeviceEvent deviceEvent in therapySession.EventLog)
                                             {
-                                                if (deviceEvent.EventType == DeviceEventCategory.StateChangeEvent)
+                                                if (deviceEvent.EventType == DeviceEventCategory.StateChange)
                                                 {
                                                     stateChangeEvent = (StateChangeEvent)deviceEvent;
                                                     if (stateChangeEvent.Type == StateChangeEventType.StartSleepTherapyProfile)

@@ -27,7 +27,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 			TimeSpan relativeTimeSpan;
 
 			int intMode = 0;
-			TherapyModes Mode = TherapyModes.Invalid;
+			TherapyModes Mode = TherapyModes.Unknown;
 
 			XmlNode xmlNodeCompSessionType = null;
 			int intCompSessionType = 0;
@@ -70,7 +70,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 case EPComplianceSessionTypes.ClassicSession:
                                     foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession itSS in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (Mode != TherapyModes.Invalid)
+                                        if (Mode != TherapyModes.Unknown)
                                         {
                                             if ((dtBeginTime >= itSS.SessionStartTime) && (dtEndTime <= (itSS.SessionStartTime + itSS.Duration)))
                                             {
@@ -99,7 +99,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 case EPComplianceSessionTypes.ClassicWithConnects:
                                     foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession itSS in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (Mode != TherapyModes.Invalid)
+                                        if (Mode != TherapyModes.Unknown)
                                         {
                                             if ((dtBeginTime >= itSS.SessionStartTime) && (dtEndTime <= (itSS.SessionStartTime + itSS.Duration)))
                                             {

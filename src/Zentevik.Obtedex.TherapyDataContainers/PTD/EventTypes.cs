@@ -10,10 +10,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PTD
         Setting,
         Flow,
         Therapy,
-        IPAPMinMax,
-
-        StateChangeEvent = StateChange,
-        SettingChange = Setting
+        IPAPMinMax
     }
 
     /// <summary>
