@@ -69,11 +69,11 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                             therapySession.TherapyMode = enabledTherapy;
 
                                             relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncSessionStartTm);
-                                            stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.KeyLockAudioSuppressOn, relativeTime);
+                                            stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.Start, relativeTime);
                                             stateChangeEvent.Duration = utcTmComplsncSessionEndTm - utcTmComplsncSessionStartTm;
                                             therapySession.AddEvent(stateChangeEvent);
 
-                                            stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.KeyLockDisplaySuppressOn, relativeTime);
+                                            stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.End, relativeTime);
                                             stateChangeEvent.Duration = utcTmComplsncSessionEndTm - utcTmComplsncSessionStartTm;
                                             therapySession.AddEvent(stateChangeEvent);
                                             break;
@@ -87,7 +87,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                         {
                                             therapySession.TherapyMode = enabledTherapy;
                                             relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncSessionStartTm);
-                                            stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.KeyLockAudioSuppressOn, relativeTime);
+                                            stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.Start, relativeTime);
                                             stateChangeEvent.Duration = utcTmComplsncSessionEndTm - utcTmComplsncSessionStartTm;
                                             therapySession.AddEvent(stateChangeEvent);
                                             break;
@@ -125,7 +125,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                                             {
                                                                 therapySession.TherapyMode = enabledTherapy;
                                                                 relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncEventStartTm);
-                                                                stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.KeyLockDisplaySuppressOn, relativeTime);
+                                                                stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.End, relativeTime);
                                                                 stateChangeEvent.Duration = utcTmComplsncEventEndTm - utcTmComplsncEventStartTm;
                                                                 therapySession.AddEvent(stateChangeEvent);
                                                                 break;

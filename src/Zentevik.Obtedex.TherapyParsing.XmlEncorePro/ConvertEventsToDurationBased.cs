@@ -30,29 +30,29 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                     }
 
-                    IList<PTE.DeviceEvent> audioSupressEvents = new List<PTE.DeviceEvent>();
+                    IList<PTE.DeviceEvent> rangeEvents = new List<PTE.DeviceEvent>();
                     foreach (PTE.DeviceEvent deviceEvent in therapySession.EventLog)
                     {
                         if (deviceEvent.EventType == PT.DeviceEventCategory.StateChange)
                         {
                             PTE.StateChangeEvent stateChangeEvent = (PTE.StateChangeEvent)deviceEvent;
-                            if (stateChangeEvent.Type == PT.StateChangeEventType.KeyLockDisplaySuppressOn)
+                            if (stateChangeEvent.Type == PT.StateChangeEventType.End)
                             {
-                                if (audioSupressEvents == null)
+                                if (rangeEvents == null)
                                 {
-                                    audioSupressEvents = new List<PTE.DeviceEvent>();
+                                    rangeEvents = new List<PTE.DeviceEvent>();
                                 }
-                                audioSupressEvents.Add(stateChangeEvent);
+                                rangeEvents.Add(stateChangeEvent);
                             }
                         }
                     }
 
                     DateTime rangeStartTime = DateTime.MinValue;
                     DateTime rangeEndTime = DateTime.MinValue;
-                    foreach (PTE.StateChangeEvent audioSupress in audioSupressEvents)
+                    foreach (PTE.StateChangeEvent rangeEvent in rangeEvents)
                     {
-                        rangeStartTime = therapySession.SessionStartTime.Add(audioSupress.EventRelativeTime);
-                        rangeEndTime = rangeStartTime.Add(audioSupress.Duration);
+                        rangeStartTime = therapySession.SessionStartTime.Add(rangeEvent.EventRelativeTime);
+                        rangeEndTime = rangeStartTime.Add(rangeEvent.Duration);
                         IList<PTE.DeviceEvent> prsEvents = null;
                         IList<PTE.DeviceEvent> stateEvents = null;
                         IList<PTE.DeviceEvent> settingsEvents = null;
@@ -124,7 +124,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                     {
                         xmlDeviceDataDownload.ShortTermSessions[sessionCnt].EventLog.Add(deviceEvent);
                     }
-                    audioSupressEvents.Clear();
+                    rangeEvents.Clear();
                 }
             }
             catch (Exception exception)

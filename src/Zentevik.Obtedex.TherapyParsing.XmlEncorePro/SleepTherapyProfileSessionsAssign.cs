@@ -81,7 +81,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                                 if (deviceEvent.EventType == DeviceEventCategory.StateChange)
                                                 {
                                                     stateChangeEvent = (StateChangeEvent)deviceEvent;
-                                                    if (stateChangeEvent.Type == StateChangeEventType.StartSleepTherapyProfile)
+                                                    if (stateChangeEvent.Type == StateChangeEventType.ClassicSessionDisconnect)
                                                     {
                                                         if (therapySessionStart >= (therapySession.SessionStartTime + stateChangeEvent.EventRelativeTime) &&
                                                             therapySessionStart <= (therapySession.SessionStartTime + stateChangeEvent.EventRelativeTime + stateChangeEvent.Duration))

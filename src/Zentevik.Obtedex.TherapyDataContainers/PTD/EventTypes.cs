@@ -14,8 +14,7 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PTD
     }
 
     /// <summary>
-    /// State changes of a session. Each compliance pipeline writes its session markers
-    /// under its own names; the aliases are the names other steps read them by.
+    /// State changes of a session.
     /// </summary>
     public enum StateChangeEventType
     {
@@ -34,10 +33,8 @@ namespace Zentevik.Obtedex.TherapyDataContainers.PTD
         TurnOnRemstarAutoCompliance,
         TurnOffRemstarAutoCompliance,
 
-        KeyLockAudioSuppressOn = Start,
-        KeyLockDisplaySuppressOn = End,
-        PatientConnect = End,
-        StartSleepTherapyProfile = ClassicSessionDisconnect
+        // a patient connect (compliance event 34) marks a compliance range, as End does
+        PatientConnect = End
     }
 
     /// <summary>
