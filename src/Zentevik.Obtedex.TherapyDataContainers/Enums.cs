@@ -117,15 +117,6 @@ namespace Zentevik.Obtedex.TherapyDataContainers
     }
 
     /// <summary>
-    /// Compliance event types, numbered as the Encore Pro compliance events.
-    /// </summary>
-    public enum ComplianceEventTypes
-    {
-        TherapyChange = 1,
-        TherapyModeCPAP = 7
-    }
-
-    /// <summary>
     /// Types of session.
     /// </summary>
     public enum SessionTypes

@@ -118,7 +118,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                                 }
                                                 switch (complsncEventTypeInt)
                                                 {
-                                                    case 34:
+                                                    case (int)DeviceDataAssign.EPComplianceEventTypes.PatientConnect:
                                                         foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                                         {
                                                             if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncEventStartTm >= therapySession.SessionStartTime && utcTmComplsncEventEndTm <= (therapySession.SessionStartTime + therapySession.Duration))

@@ -33,8 +33,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             XmlNode xmlNodeDeviceDataDownload = null;
             InteractionTypes eaInteractionType = 0;
             double tzOffset = 0;
-            SourceCategories sourceCategory = (SourceCategories)255; // Unknown
-            DeviceDataSource sourceType = (DeviceDataSource)255; // Unknown
+            SourceCategories sourceCategory = SourceCategories.Unknown;
+            DeviceDataSource sourceType = DeviceDataSource.Unknown;
 
             if (this.importVersion == ImportVersions.EncorePro15)
             {

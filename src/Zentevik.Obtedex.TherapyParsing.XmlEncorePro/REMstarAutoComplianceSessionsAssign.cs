@@ -317,7 +317,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                         dtConnectSessionEndTime = Utility.ToUTCTime(Convert.ToDateTime(xmlNodeConnectSessionEndTime.InnerText.Trim()), this.tzOffset);
                                     }
 
-                                    if (iConnectSessionEventType == 34)
+                                    if (iConnectSessionEventType == (int)EPComplianceEventTypes.PatientConnect)
                                     {
                                         foreach (TherapySession therapySession in this.xmlDeviceDataDownload.ShortTermSessions)
                                         {

@@ -170,10 +170,10 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 
                     if (shortTermSession.SessionStartTime != DateTime.MinValue && dtStartTime != DateTime.MinValue)
                     {
-                        if (iComplianceSessionEventType == 7 &&
+                        if (iComplianceSessionEventType == (int)EPComplianceEventTypes.IpapPressureChange &&
                             shortTermSession.IsSessionCPaPMode)
                         {
-                            iComplianceSessionEventType = 1;
+                            iComplianceSessionEventType = (int)EPComplianceEventTypes.CPAPPressureChange;
                         }
 
                         DeviceDataAssign.AddComplianceEvent(shortTermSession, iComplianceSessionEventType, shortTermSession.SessionStartTime, dtStartTime, dtEndTime, fValue);

@@ -375,7 +375,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                             }
 
                                             //is this a disconnect?
-                                            if (complianceDisConnectSessionType == 34)
+                                            if (complianceDisConnectSessionType == (int)EPComplianceEventTypes.PatientConnect)
                                             {
                                                 //loop through the PTD therapy sessions
                                                 foreach (TherapySession ptdSession in this.xmlDeviceDataDownload.ShortTermSessions)

@@ -157,9 +157,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         if (shortTermSession.SessionStartTime != DateTime.MinValue && complianceEventStart != DateTime.MinValue)
                         {
                             //DevDataDownload 100 DC snapshot it expressed as CPAP with a therapy type of Unsupported
-                            if (complianceEventTypeAsInt == (int)ComplianceEventTypes.TherapyModeCPAP && shortTermSession.IsSessionCPaPMode)
+                            if (complianceEventTypeAsInt == (int)EPComplianceEventTypes.IpapPressureChange && shortTermSession.IsSessionCPaPMode)
                             {
-                                complianceEventTypeAsInt = (int)ComplianceEventTypes.TherapyChange;
+                                complianceEventTypeAsInt = (int)EPComplianceEventTypes.CPAPPressureChange;
                             }
 
                             AddComplianceEvent(shortTermSession, complianceEventTypeAsInt, shortTermSession.SessionStartTime, complianceEventStart, complianceEventEnd, complianceEventValue);
