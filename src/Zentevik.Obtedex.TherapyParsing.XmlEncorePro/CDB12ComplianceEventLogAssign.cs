@@ -186,13 +186,13 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeAI = node.GetChildNode("AI");
                                 if (xmlNodeAI != null && xmlNodeAI.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.ApneaIndex = (float)System.Convert.ToUInt32(xmlNodeAI.InnerText.Trim());
+                                    ventTrend2.ApneaIndex = System.Convert.ToUInt32(xmlNodeAI.InnerText.Trim());
                                 }
 
                                 xmlNodeHI = node.GetChildNode("HI");
                                 if (xmlNodeHI != null && xmlNodeHI.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.HypopneaIndex = (float)System.Convert.ToUInt32(xmlNodeHI.InnerText.Trim());
+                                    ventTrend2.HypopneaIndex = System.Convert.ToUInt32(xmlNodeHI.InnerText.Trim());
                                 }
 
                                 xmlNodeCI = node.GetChildNode("CI");

@@ -25,7 +25,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             PTE.StateChangeEvent stateChangeEvent;
             TimeSpan relativeTime;
             int therapyModeInt = 0;
-            PDC.TherapyModes enabledTherapy = (PDC.TherapyModes)PDC.TherapyModes.Unknown;
+            PDC.TherapyModes enabledTherapy = PDC.TherapyModes.Unknown;
             XmlNode xmlNodeComplsncSesTyp = null;
             XmlNode xmlNodeComplsncEventTypeTm = null;
             XmlNode xmlNodecomplsncEventStartTm = null;
@@ -51,7 +51,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             if (xmlNodeTherapyModeTypeTm.InnerText.Trim().Length > 0)
                             {
                                 therapyModeInt = System.Convert.ToInt32(xmlNodeTherapyModeTypeTm.InnerText.Trim());
-                                enabledTherapy = (PDC.TherapyModes)DeviceDataAssign.GetTherapyDeviceMode((DeviceDataAssign.EPTherapyModeTypes)therapyModeInt);
+                                enabledTherapy = DeviceDataAssign.GetTherapyDeviceMode((DeviceDataAssign.EPTherapyModeTypes)therapyModeInt);
                             }
                             xmlNodeComplsncSessionEndTm = EU.Utility.GetChildNode(xmlNodeChild, "ET");
                             if (xmlNodeComplsncSessionEndTm.InnerText.Trim().Length > 0)

@@ -121,45 +121,45 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeNRAHIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "NI");
                                 if ((xmlNodeNRAHIndex != null) && (xmlNodeNRAHIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.NRAHIndex = (float)Convert.ToUInt32(xmlNodeNRAHIndex.InnerText.Trim());
+                                    therapySummary.NRAHIndex = Convert.ToUInt32(xmlNodeNRAHIndex.InnerText.Trim());
                                 }
 
                                 xmlNodeFLIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "FLI");
                                 if ((xmlNodeFLIndex != null) && (xmlNodeFLIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.FlowLimitationIndex = (float)Convert.ToUInt32(xmlNodeFLIndex.InnerText.Trim());
+                                    therapySummary.FlowLimitationIndex = Convert.ToUInt32(xmlNodeFLIndex.InnerText.Trim());
                                 }
 
                                 xmlNodeSevereSnoringIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "SI");
                                 if ((xmlNodeSevereSnoringIndex != null) && (xmlNodeSevereSnoringIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.SevereSnoringIndex = (float)Convert.ToUInt32(xmlNodeSevereSnoringIndex.InnerText.Trim());
+                                    therapySummary.SevereSnoringIndex = Convert.ToUInt32(xmlNodeSevereSnoringIndex.InnerText.Trim());
                                 }
 
                                 xmlNodeHypopneaIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "HI");
                                 if ((xmlNodeHypopneaIndex != null) && (xmlNodeHypopneaIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.HypopneaIndex = (float)Convert.ToUInt32(xmlNodeHypopneaIndex.InnerText.Trim());
+                                    therapySummary.HypopneaIndex = Convert.ToUInt32(xmlNodeHypopneaIndex.InnerText.Trim());
                                 }
                                 xmlNodeApneaIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "AI");
                                 if ((xmlNodeApneaIndex != null) && (xmlNodeApneaIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.ApneaIndex = (float)Convert.ToUInt32(xmlNodeApneaIndex.InnerText.Trim());
+                                    therapySummary.ApneaIndex = Convert.ToUInt32(xmlNodeApneaIndex.InnerText.Trim());
                                 }
                                 xmlNodeLeak90Pc = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "NPL");
                                 if ((xmlNodeLeak90Pc != null) && (xmlNodeLeak90Pc.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.NinetyPctLeak = (float)Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim());
+                                    therapySummary.NinetyPctLeak = Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim());
                                 }
                                 xmlNodeAvgLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "AL");
                                 if ((xmlNodeAvgLeak != null) && (xmlNodeAvgLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.AvgLeak = (float)Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                                    therapySummary.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
                                 }
                                 xmlNodeMaxLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "ML");
                                 if ((xmlNodeMaxLeak != null) && (xmlNodeMaxLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.MaxLeak = (float)Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
+                                    therapySummary.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
                                 }
                                 xmlNodeSecondsOfApnea = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "SIA");
                                 if ((xmlNodeSecondsOfApnea != null) && (xmlNodeSecondsOfApnea.InnerText.Trim().Length > 0))
@@ -174,7 +174,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeFlexSetting = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "FS");
                                 if ((xmlNodeFlexSetting != null) && (xmlNodeFlexSetting.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.FlexSetting = (float)Convert.ToUInt32(xmlNodeFlexSetting.InnerText.Trim());
+                                    therapySummary.FlexSetting = Convert.ToUInt32(xmlNodeFlexSetting.InnerText.Trim());
                                 }
                                 xmlNodeRampActivation = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "REC");
                                 if ((xmlNodeRampActivation != null) && (xmlNodeRampActivation.InnerText.Trim().Length > 0))
@@ -364,45 +364,45 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeNRAHIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "NI");
                                 if ((xmlNodeNRAHIndex != null) && (xmlNodeNRAHIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.NRAHIndex = (float)Convert.ToUInt32(xmlNodeNRAHIndex.InnerText.Trim());
+                                    therapySummary.NRAHIndex = Convert.ToUInt32(xmlNodeNRAHIndex.InnerText.Trim());
                                 }
 
                                 xmlNodeFLIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "FLI");
                                 if ((xmlNodeFLIndex != null) && (xmlNodeFLIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.FlowLimitationIndex = (float)Convert.ToUInt32(xmlNodeFLIndex.InnerText.Trim());
+                                    therapySummary.FlowLimitationIndex = Convert.ToUInt32(xmlNodeFLIndex.InnerText.Trim());
                                 }
 
                                 xmlNodeSevereSnoringIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "SI");
                                 if ((xmlNodeSevereSnoringIndex != null) && (xmlNodeSevereSnoringIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.SevereSnoringIndex = (float)Convert.ToUInt32(xmlNodeSevereSnoringIndex.InnerText.Trim());
+                                    therapySummary.SevereSnoringIndex = Convert.ToUInt32(xmlNodeSevereSnoringIndex.InnerText.Trim());
                                 }
 
                                 xmlNodeHypopneaIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "HI");
                                 if ((xmlNodeHypopneaIndex != null) && (xmlNodeHypopneaIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.HypopneaIndex = (float)Convert.ToUInt32(xmlNodeHypopneaIndex.InnerText.Trim());
+                                    therapySummary.HypopneaIndex = Convert.ToUInt32(xmlNodeHypopneaIndex.InnerText.Trim());
                                 }
                                 xmlNodeApneaIndex = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "AI");
                                 if ((xmlNodeApneaIndex != null) && (xmlNodeApneaIndex.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.ApneaIndex = (float)Convert.ToUInt32(xmlNodeApneaIndex.InnerText.Trim());
+                                    therapySummary.ApneaIndex = Convert.ToUInt32(xmlNodeApneaIndex.InnerText.Trim());
                                 }
                                 xmlNodeLeak90Pc = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "NPL");
                                 if ((xmlNodeLeak90Pc != null) && (xmlNodeLeak90Pc.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.NinetyPctLeak = (float)Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim());
+                                    therapySummary.NinetyPctLeak = Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim());
                                 }
                                 xmlNodeAvgLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "AL");
                                 if ((xmlNodeAvgLeak != null) && (xmlNodeAvgLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.AvgLeak = (float)Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                                    therapySummary.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
                                 }
                                 xmlNodeMaxLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "ML");
                                 if ((xmlNodeMaxLeak != null) && (xmlNodeMaxLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.MaxLeak = (float)Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
+                                    therapySummary.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
                                 }
                                 xmlNodeSecondsOfApnea = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "SIA");
                                 if ((xmlNodeSecondsOfApnea != null) && (xmlNodeSecondsOfApnea.InnerText.Trim().Length > 0))
