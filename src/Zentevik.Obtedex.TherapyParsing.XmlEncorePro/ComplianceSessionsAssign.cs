@@ -17,64 +17,64 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 
         public override void Assign()
         {
-            XmlNode xmlNodeTherapyModeTypeTm = null;
-            XmlNode xmlNodeComplsncSessionStartTm = null;
-            XmlNode xmlNodeComplsncSessionEndTm = null;
-            DateTime utcTmComplsncSessionStartTm = DateTime.MinValue;
-            DateTime utcTmComplsncSessionEndTm = DateTime.MinValue;
+            XmlNode xmlNodeTherapyModeType = null;
+            XmlNode xmlNodeComplianceSessionStartTime = null;
+            XmlNode xmlNodeComplianceSessionEndTime = null;
+            DateTime utcComplianceSessionStartTime = DateTime.MinValue;
+            DateTime utcComplianceSessionEndTime = DateTime.MinValue;
             PTE.StateChangeEvent stateChangeEvent;
             TimeSpan relativeTime;
             int therapyModeInt = 0;
             PDC.TherapyModes enabledTherapy = PDC.TherapyModes.Unknown;
-            XmlNode xmlNodeComplsncSesTyp = null;
-            XmlNode xmlNodeComplsncEventTypeTm = null;
-            XmlNode xmlNodecomplsncEventStartTm = null;
-            XmlNode xmlNodecomplsncEventEndTm = null;
-            int complsncEventTypeInt = 0;
-            int complsncSesionTypeInt = 0;
+            XmlNode xmlNodeComplianceSessionType = null;
+            XmlNode xmlNodeComplianceEventType = null;
+            XmlNode xmlNodeComplianceEventStartTime = null;
+            XmlNode xmlNodeComplianceEventEndTime = null;
+            int complianceEventTypeInt = 0;
+            int complianceSessionTypeInt = 0;
             foreach (XmlNode xmlNodeChild in xmlNodeDeviceDataDownload)
             {
                 switch (xmlNodeChild.Name)
                 {
                     case "CS":
-                        complsncSesionTypeInt = 0;
-                        xmlNodeComplsncSesTyp = EU.Utility.GetChildNode(xmlNodeChild, "CST");
-                        if (xmlNodeComplsncSesTyp.InnerText.Trim().Length > 0)
+                        complianceSessionTypeInt = 0;
+                        xmlNodeComplianceSessionType = EU.Utility.GetChildNode(xmlNodeChild, "CST");
+                        if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                         {
-                            complsncSesionTypeInt = System.Convert.ToInt32(xmlNodeComplsncSesTyp.InnerText.Trim());
-                            xmlNodeComplsncSessionStartTm = EU.Utility.GetChildNode(xmlNodeChild, "ST");
-                            if (xmlNodeComplsncSessionStartTm.InnerText.Trim().Length > 0)
+                            complianceSessionTypeInt = System.Convert.ToInt32(xmlNodeComplianceSessionType.InnerText.Trim());
+                            xmlNodeComplianceSessionStartTime = EU.Utility.GetChildNode(xmlNodeChild, "ST");
+                            if (xmlNodeComplianceSessionStartTime.InnerText.Trim().Length > 0)
                             {
-                                utcTmComplsncSessionStartTm = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeComplsncSessionStartTm.InnerText.Trim()), tzOffset);
+                                utcComplianceSessionStartTime = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeComplianceSessionStartTime.InnerText.Trim()), tzOffset);
                             }
-                            xmlNodeTherapyModeTypeTm = EU.Utility.GetChildNode(xmlNodeChild, "TMT");
-                            if (xmlNodeTherapyModeTypeTm.InnerText.Trim().Length > 0)
+                            xmlNodeTherapyModeType = EU.Utility.GetChildNode(xmlNodeChild, "TMT");
+                            if (xmlNodeTherapyModeType.InnerText.Trim().Length > 0)
                             {
-                                therapyModeInt = System.Convert.ToInt32(xmlNodeTherapyModeTypeTm.InnerText.Trim());
+                                therapyModeInt = System.Convert.ToInt32(xmlNodeTherapyModeType.InnerText.Trim());
                                 enabledTherapy = DeviceDataAssign.GetTherapyDeviceMode((DeviceDataAssign.EPTherapyModeTypes)therapyModeInt);
                             }
-                            xmlNodeComplsncSessionEndTm = EU.Utility.GetChildNode(xmlNodeChild, "ET");
-                            if (xmlNodeComplsncSessionEndTm.InnerText.Trim().Length > 0)
+                            xmlNodeComplianceSessionEndTime = EU.Utility.GetChildNode(xmlNodeChild, "ET");
+                            if (xmlNodeComplianceSessionEndTime.InnerText.Trim().Length > 0)
                             {
-                                utcTmComplsncSessionEndTm = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeComplsncSessionEndTm.InnerText.Trim()), tzOffset);
+                                utcComplianceSessionEndTime = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeComplianceSessionEndTime.InnerText.Trim()), tzOffset);
                             }
 
-                            switch ((DeviceDataAssign.EPComplianceSessionTypes)complsncSesionTypeInt)
+                            switch ((DeviceDataAssign.EPComplianceSessionTypes)complianceSessionTypeInt)
                             {
                                 case DeviceDataAssign.EPComplianceSessionTypes.ClassicSession:
                                     foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncSessionStartTm >= therapySession.SessionStartTime && utcTmComplsncSessionEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
+                                        if (enabledTherapy != PDC.TherapyModes.Unknown && utcComplianceSessionStartTime >= therapySession.SessionStartTime && utcComplianceSessionEndTime <= (therapySession.SessionStartTime + therapySession.Duration))
                                         {
                                             therapySession.TherapyMode = enabledTherapy;
 
-                                            relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncSessionStartTm);
+                                            relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcComplianceSessionStartTime);
                                             stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.Start, relativeTime);
-                                            stateChangeEvent.Duration = utcTmComplsncSessionEndTm - utcTmComplsncSessionStartTm;
+                                            stateChangeEvent.Duration = utcComplianceSessionEndTime - utcComplianceSessionStartTime;
                                             therapySession.AddEvent(stateChangeEvent);
 
                                             stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.End, relativeTime);
-                                            stateChangeEvent.Duration = utcTmComplsncSessionEndTm - utcTmComplsncSessionStartTm;
+                                            stateChangeEvent.Duration = utcComplianceSessionEndTime - utcComplianceSessionStartTime;
                                             therapySession.AddEvent(stateChangeEvent);
                                             break;
                                         }
@@ -83,50 +83,50 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 case DeviceDataAssign.EPComplianceSessionTypes.ClassicWithConnects:
                                     foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncSessionStartTm >= therapySession.SessionStartTime && utcTmComplsncSessionEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
+                                        if (enabledTherapy != PDC.TherapyModes.Unknown && utcComplianceSessionStartTime >= therapySession.SessionStartTime && utcComplianceSessionEndTime <= (therapySession.SessionStartTime + therapySession.Duration))
                                         {
                                             therapySession.TherapyMode = enabledTherapy;
-                                            relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncSessionStartTm);
+                                            relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcComplianceSessionStartTime);
                                             stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.Start, relativeTime);
-                                            stateChangeEvent.Duration = utcTmComplsncSessionEndTm - utcTmComplsncSessionStartTm;
+                                            stateChangeEvent.Duration = utcComplianceSessionEndTime - utcComplianceSessionStartTime;
                                             therapySession.AddEvent(stateChangeEvent);
                                             break;
                                         }
                                     }
-                                    foreach (XmlNode xmlcomplsncEventChild in xmlNodeChild)
+                                    foreach (XmlNode xmlNodeComplianceEvent in xmlNodeChild)
                                     {
-                                        switch (xmlcomplsncEventChild.Name)
+                                        switch (xmlNodeComplianceEvent.Name)
                                         {
                                             case "CE":
-                                                complsncEventTypeInt = 0;
-                                                DateTime utcTmComplsncEventStartTm = DateTime.MinValue;
-                                                DateTime utcTmComplsncEventEndTm = DateTime.MinValue;
-                                                xmlNodeComplsncEventTypeTm = EU.Utility.GetChildNode(xmlcomplsncEventChild, "CET");
-                                                if (xmlNodeComplsncEventTypeTm.InnerText.Trim().Length > 0)
+                                                complianceEventTypeInt = 0;
+                                                DateTime utcComplianceEventStartTime = DateTime.MinValue;
+                                                DateTime utcComplianceEventEndTime = DateTime.MinValue;
+                                                xmlNodeComplianceEventType = EU.Utility.GetChildNode(xmlNodeComplianceEvent, "CET");
+                                                if (xmlNodeComplianceEventType.InnerText.Trim().Length > 0)
                                                 {
-                                                    complsncEventTypeInt = System.Convert.ToInt32(xmlNodeComplsncEventTypeTm.InnerText.Trim());
+                                                    complianceEventTypeInt = System.Convert.ToInt32(xmlNodeComplianceEventType.InnerText.Trim());
                                                 }
-                                                xmlNodecomplsncEventStartTm = EU.Utility.GetChildNode(xmlcomplsncEventChild, "ST");
-                                                if (xmlNodecomplsncEventStartTm.InnerText.Trim().Length > 0)
+                                                xmlNodeComplianceEventStartTime = EU.Utility.GetChildNode(xmlNodeComplianceEvent, "ST");
+                                                if (xmlNodeComplianceEventStartTime.InnerText.Trim().Length > 0)
                                                 {
-                                                    utcTmComplsncEventStartTm = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodecomplsncEventStartTm.InnerText.Trim()), tzOffset);
+                                                    utcComplianceEventStartTime = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeComplianceEventStartTime.InnerText.Trim()), tzOffset);
                                                 }
-                                                xmlNodecomplsncEventEndTm = EU.Utility.GetChildNode(xmlcomplsncEventChild, "ET");
-                                                if (xmlNodecomplsncEventEndTm.InnerText.Trim().Length > 0)
+                                                xmlNodeComplianceEventEndTime = EU.Utility.GetChildNode(xmlNodeComplianceEvent, "ET");
+                                                if (xmlNodeComplianceEventEndTime.InnerText.Trim().Length > 0)
                                                 {
-                                                    utcTmComplsncEventEndTm = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodecomplsncEventEndTm.InnerText.Trim()), tzOffset);
+                                                    utcComplianceEventEndTime = EU.Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeComplianceEventEndTime.InnerText.Trim()), tzOffset);
                                                 }
-                                                switch (complsncEventTypeInt)
+                                                switch (complianceEventTypeInt)
                                                 {
                                                     case (int)DeviceDataAssign.EPComplianceEventTypes.PatientConnect:
                                                         foreach (PT.TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                                         {
-                                                            if (enabledTherapy != PDC.TherapyModes.Unknown && utcTmComplsncEventStartTm >= therapySession.SessionStartTime && utcTmComplsncEventEndTm <= (therapySession.SessionStartTime + therapySession.Duration))
+                                                            if (enabledTherapy != PDC.TherapyModes.Unknown && utcComplianceEventStartTime >= therapySession.SessionStartTime && utcComplianceEventEndTime <= (therapySession.SessionStartTime + therapySession.Duration))
                                                             {
                                                                 therapySession.TherapyMode = enabledTherapy;
-                                                                relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcTmComplsncEventStartTm);
+                                                                relativeTime = PTE.DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, utcComplianceEventStartTime);
                                                                 stateChangeEvent = new PTE.StateChangeEvent(PT.StateChangeEventType.End, relativeTime);
-                                                                stateChangeEvent.Duration = utcTmComplsncEventEndTm - utcTmComplsncEventStartTm;
+                                                                stateChangeEvent.Duration = utcComplianceEventEndTime - utcComplianceEventStartTime;
                                                                 therapySession.AddEvent(stateChangeEvent);
                                                                 break;
                                                             }

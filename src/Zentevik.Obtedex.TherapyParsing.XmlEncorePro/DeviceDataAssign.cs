@@ -395,7 +395,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             
             //will be used to store the therapySessions to check the placement 
             TherapySession tempObj = null;
-            TherapySession previousTempObj;
+            TherapySession nextTempObj;
 
            
             for (j = 0; j < therapySessions.Count && !foundPlacement; j++)
@@ -422,8 +422,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         else 
                         {
                             //first and second item 
-                            previousTempObj = therapySessions[j + 1];
-                            if (therapySession.SessionStartTime > tempObj.SessionStartTime && therapySession.SessionStartTime < previousTempObj.SessionStartTime)
+                            nextTempObj = therapySessions[j + 1];
+                            if (therapySession.SessionStartTime > tempObj.SessionStartTime && therapySession.SessionStartTime < nextTempObj.SessionStartTime)
                             {
                                 therapySessions.Insert(j + 1, therapySession);
                                 foundPlacement = true;
@@ -449,8 +449,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 //anywhere else
                 else
                 {
-                    previousTempObj = therapySessions[j + 1];
-                    if (therapySession.SessionStartTime > tempObj.SessionStartTime && therapySession.SessionStartTime < previousTempObj.SessionStartTime)
+                    nextTempObj = therapySessions[j + 1];
+                    if (therapySession.SessionStartTime > tempObj.SessionStartTime && therapySession.SessionStartTime < nextTempObj.SessionStartTime)
                     {
                         therapySessions.Insert(j + 1, therapySession); //placement found, so the j++ within the loop will account for that.
                         foundPlacement = true;

@@ -36,7 +36,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             XmlNode xmlNodeComplianceSessionTypeCode = null;
             int iComplianceSessionModeTypeCode = 0;
             int iComplianceSessionTypeCode = 0;
-            int iComplianceSessionTypeforClassicSession = 0;
+            int iComplianceSessionTypeForProfileSession = 0;
 
             foreach (XmlNode xmlNodeComplianceSession in this.xmlNodeDeviceDataDownload)
             {
@@ -57,7 +57,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 iComplianceSessionTypeCode = (int)EPComplianceSessionTypes.ClassicWithConnects;
                                 break;
                             case EPComplianceSessionTypes.RemstarAutoProfile:
-                                iComplianceSessionTypeforClassicSession = (int)EPComplianceSessionTypes.RemstarAutoProfile;
+                                iComplianceSessionTypeForProfileSession = (int)EPComplianceSessionTypes.RemstarAutoProfile;
                                 break;
                             default:
                                 // For all the other Modes will not construct Compliance session.
@@ -70,13 +70,13 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             switch ((EPComplianceSessionTypes)iComplianceSessionTypeCode)
             {
                 case EPComplianceSessionTypes.ClassicSession:
-                    this.AddComplianceSessions((EPComplianceSessionTypes)iComplianceSessionTypeforClassicSession);
+                    this.AddComplianceSessions((EPComplianceSessionTypes)iComplianceSessionTypeForProfileSession);
                     this.AddComplianceSessions(EPComplianceSessionTypes.ClassicSession);
                     break;
 
                 case EPComplianceSessionTypes.ClassicWithConnects:
                     this.AddClassicComplianceSessionswithConnects();
-                    this.AddComplianceSessions((EPComplianceSessionTypes)iComplianceSessionTypeforClassicSession);
+                    this.AddComplianceSessions((EPComplianceSessionTypes)iComplianceSessionTypeForProfileSession);
                     break;
             }
         }
@@ -96,9 +96,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             TimeSpan tsEventRelativeTime;
             int iTherapyModeTypeCode = 0;
             TherapyModes ecTherapyMode = TherapyModes.Unknown;
-            XmlNode xmlNodeEventType = null;
-            int iComplianceEventType = 0;
-            IList<StateChangeEvent> turnOnList = new List<StateChangeEvent>();
+            XmlNode xmlNodeComplianceSessionType = null;
+            int iComplianceSessionType = 0;
+            IList<StateChangeEvent> turnOffList = new List<StateChangeEvent>();
             DateTime startTimeDateTime, endTimeDateTime;
             bool bIsEventFound = false;
 
@@ -106,12 +106,12 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             {
                 if (xmlNodeComplianceSession.Name == "CS")
                 {
-                    iComplianceEventType = 0;
-                    xmlNodeEventType = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
-                    if (xmlNodeEventType.InnerText.Trim().Length > 0)
+                    iComplianceSessionType = 0;
+                    xmlNodeComplianceSessionType = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
+                    if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                     {
-                        iComplianceEventType = Convert.ToInt32(xmlNodeEventType.InnerText.Trim());
-                        if (iComplianceEventType == (int)epComplianceSessionType)
+                        iComplianceSessionType = Convert.ToInt32(xmlNodeComplianceSessionType.InnerText.Trim());
+                        if (iComplianceSessionType == (int)epComplianceSessionType)
                         {
                             xmlNodeComplianceSessionStartTime = Utility.GetChildNode(xmlNodeComplianceSession, "ST");
                             if (xmlNodeComplianceSessionStartTime.InnerText.Trim().Length > 0)
@@ -139,21 +139,21 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                     {
                                         therapySession.TherapyMode = ecTherapyMode;
                                         tsEventRelativeTime = DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, dtComplianceSessionStartTime);
-                                        turnOnList.Clear();
+                                        turnOffList.Clear();
                                         foreach (DeviceEvent deviceEvent in therapySession.EventLog)
                                         {
                                             if (deviceEvent.EventType == DeviceEventCategory.StateChange)
                                             {
-                                                StateChangeEvent stateChangeEventTurnOn = (StateChangeEvent)deviceEvent;
-                                                if (stateChangeEventTurnOn.Type == StateChangeEventType.TurnOffRemstarAutoCompliance)
+                                                StateChangeEvent stateChangeEventTurnOff = (StateChangeEvent)deviceEvent;
+                                                if (stateChangeEventTurnOff.Type == StateChangeEventType.TurnOffRemstarAutoCompliance)
                                                 {
-                                                    turnOnList.Add(stateChangeEventTurnOn);
+                                                    turnOffList.Add(stateChangeEventTurnOff);
                                                 }
                                             }
                                         }
 
                                         bIsEventFound = false;
-                                        foreach (StateChangeEvent stateChangeEvent in turnOnList)
+                                        foreach (StateChangeEvent stateChangeEvent in turnOffList)
                                         {
                                             startTimeDateTime = DateTime.MinValue;
                                             endTimeDateTime = DateTime.MinValue;

@@ -43,18 +43,18 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             TherapyModes ecTherapyMode = TherapyModes.Unknown;
             int shortTermSessionIndex;
             bool bIsFound;
-            XmlNode xmlNodeComplianceEvenType = null;
-            int iComplianceSessionEventType = 0;
+            XmlNode xmlNodeComplianceSessionType = null;
+            int iComplianceSessionType = 0;
 
             foreach (XmlNode xmlNodeComplianceSession in this.xmlNodeDeviceDataDownload)
             {
                 if (xmlNodeComplianceSession.Name == "CS")
                 {
-                    iComplianceSessionEventType = 0;
-                    xmlNodeComplianceEvenType = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
-                    if (xmlNodeComplianceEvenType.InnerText.Trim().Length > 0)
+                    iComplianceSessionType = 0;
+                    xmlNodeComplianceSessionType = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
+                    if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                     {
-                        iComplianceSessionEventType = Convert.ToInt32(xmlNodeComplianceEvenType.InnerText.Trim());
+                        iComplianceSessionType = Convert.ToInt32(xmlNodeComplianceSessionType.InnerText.Trim());
 
                         xmlNodeComplianceSessionStartTime = Utility.GetChildNode(xmlNodeComplianceSession, "ST");
                         if (xmlNodeComplianceSessionStartTime.InnerText.Trim().Length > 0)
@@ -73,7 +73,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             dtComplianceSessionEndTime = Utility.ToUTCTime(Convert.ToDateTime(xmlNodeComplianceSessionEndTime.InnerText.Trim()), this.tzOffset);
                         }
 
-                        EPComplianceSessionTypes sessionType = (EPComplianceSessionTypes)iComplianceSessionEventType;
+                        EPComplianceSessionTypes sessionType = (EPComplianceSessionTypes)iComplianceSessionType;
                         if (sessionType == EPComplianceSessionTypes.RemstarAutoProfile && ecTherapyMode != TherapyModes.Unknown)
                         {
                             shortTermSessionIndex = 0;
