@@ -42,9 +42,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             XmlNode xmlNodeNinetyPctPressure = null;
             XmlNode xmlNodeMaxLeak = null;
             XmlNode xmlNodeAvgLeak = null;
-            XmlNode xmlNodeTotalHypoventilationIndex = null;
-            XmlNode xmlNodeTotalPatientInducedApneaIndex = null;
-            XmlNode xmlNodeTotalHYPIndex = null;
+            XmlNode xmlNodeNRAHIndex = null;
+            XmlNode xmlNodeApneaIndex = null;
+            XmlNode xmlNodeHypopneaIndex = null;
             XmlNode xmlNodeFlowLimitationIndex = null;
             XmlNode xmlNodeSevereSnoringIndex = null;
             XmlNode xmlNodeVariableBreathingIndex = null;
@@ -120,20 +120,20 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         {
                             smartAutoTrend.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
                         }
-                        xmlNodeTotalHypoventilationIndex = Utility.GetChildNode(xmlNode, "N");
-                        if (xmlNodeTotalHypoventilationIndex != null && xmlNodeTotalHypoventilationIndex.InnerText.Trim().Length > 0)
+                        xmlNodeNRAHIndex = Utility.GetChildNode(xmlNode, "N");
+                        if (xmlNodeNRAHIndex != null && xmlNodeNRAHIndex.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.NRAHIndex = Convert.ToUInt32(xmlNodeTotalHypoventilationIndex.InnerText.Trim());
+                            smartAutoTrend.NRAHIndex = Convert.ToUInt32(xmlNodeNRAHIndex.InnerText.Trim());
                         }
-                        xmlNodeTotalPatientInducedApneaIndex = Utility.GetChildNode(xmlNode, "OAI");
-                        if (xmlNodeTotalPatientInducedApneaIndex != null && xmlNodeTotalPatientInducedApneaIndex.InnerText.Trim().Length > 0)
+                        xmlNodeApneaIndex = Utility.GetChildNode(xmlNode, "OAI");
+                        if (xmlNodeApneaIndex != null && xmlNodeApneaIndex.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.ApneaIndex = Convert.ToUInt32(xmlNodeTotalPatientInducedApneaIndex.InnerText.Trim());
+                            smartAutoTrend.ApneaIndex = Convert.ToUInt32(xmlNodeApneaIndex.InnerText.Trim());
                         }
-                        xmlNodeTotalHYPIndex = Utility.GetChildNode(xmlNode, "HI");
-                        if (xmlNodeTotalHYPIndex != null && xmlNodeTotalHYPIndex.InnerText.Trim().Length > 0)
+                        xmlNodeHypopneaIndex = Utility.GetChildNode(xmlNode, "HI");
+                        if (xmlNodeHypopneaIndex != null && xmlNodeHypopneaIndex.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.HypopneaIndex = Convert.ToUInt32(xmlNodeTotalHYPIndex.InnerText.Trim());
+                            smartAutoTrend.HypopneaIndex = Convert.ToUInt32(xmlNodeHypopneaIndex.InnerText.Trim());
                         }
                         xmlNodeFlowLimitationIndex = Utility.GetChildNode(xmlNode, "FLI");
                         if (xmlNodeFlowLimitationIndex != null && xmlNodeFlowLimitationIndex.InnerText.Trim().Length > 0)

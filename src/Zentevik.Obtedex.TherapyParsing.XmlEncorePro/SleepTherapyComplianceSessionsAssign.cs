@@ -236,7 +236,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             XmlNode xmlNodeCSDisConnectEventST = null;
             XmlNode xmlNodeCSDisConnectEventET = null;
             int complianceSessionType = 0;
-            int complianceDisConnectSessionType = 0;
+            int complianceDisConnectEventType = 0;
             DateTime dtCSDisConnectEventStart = DateTime.MinValue;
             DateTime dtCSDisConnectEventEnd = DateTime.MinValue;
             IList<StateChangeEvent> ComplianceSessionStartEvents = new List<StateChangeEvent>();
@@ -244,8 +244,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             DateTime dtCSEventEnd;
             bool EventMatchFound = false;
             IList<StateChangeEvent> ComplianceSessionEndEvents = new List<StateChangeEvent>();
-            DateTime dtCSDisconnectEventStart;
-            DateTime dtCSDisconnectEventEnd;
+            DateTime dtCSExistingDisconnectStart;
+            DateTime dtCSExistingDisconnectEnd;
 
             //loop through the children, i.e. therapy compliance sessions
             foreach (XmlNode xmlNode in this.xmlNodeDeviceDataDownload)
@@ -347,7 +347,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                     {
                                         //each event disconnect has its own node
                                         case "CE":
-                                            complianceDisConnectSessionType = 0;
+                                            complianceDisConnectEventType = 0;
                                             dtCSDisConnectEventStart = DateTime.MinValue;
                                             dtCSDisConnectEventEnd = DateTime.MinValue;
 
@@ -356,7 +356,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                             xmlNodeCSDisConnectType = Utility.GetChildNode(xmlNodeCSChild, "CET");
                                             if (xmlNodeCSDisConnectType.InnerText.Trim().Length > 0)
                                             {
-                                                complianceDisConnectSessionType = Convert.ToInt32(xmlNodeCSDisConnectType.InnerText.Trim());
+                                                complianceDisConnectEventType = Convert.ToInt32(xmlNodeCSDisConnectType.InnerText.Trim());
                                             }
 
                                             //get the date/time
@@ -375,7 +375,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                             }
 
                                             //is this a disconnect?
-                                            if (complianceDisConnectSessionType == (int)EPComplianceEventTypes.PatientConnect)
+                                            if (complianceDisConnectEventType == (int)EPComplianceEventTypes.PatientConnect)
                                             {
                                                 //loop through the PTD therapy sessions
                                                 foreach (TherapySession ptdSession in this.xmlDeviceDataDownload.ShortTermSessions)
@@ -404,9 +404,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                                             EventMatchFound = false;
                                                             foreach (StateChangeEvent existingEvent in ComplianceSessionEndEvents)
                                                             {
-                                                                dtCSDisconnectEventStart = ptdSession.SessionStartTime.Add(existingEvent.EventRelativeTime);
-                                                                dtCSDisconnectEventEnd = dtCSDisconnectEventStart.Add(existingEvent.Duration);
-                                                                if ((dtCSDisConnectEventStart >= dtCSDisconnectEventStart && dtCSDisConnectEventStart < dtCSDisconnectEventEnd) || (dtCSDisConnectEventEnd > dtCSDisconnectEventStart && dtCSDisConnectEventEnd <= dtCSDisconnectEventEnd))
+                                                                dtCSExistingDisconnectStart = ptdSession.SessionStartTime.Add(existingEvent.EventRelativeTime);
+                                                                dtCSExistingDisconnectEnd = dtCSExistingDisconnectStart.Add(existingEvent.Duration);
+                                                                if ((dtCSDisConnectEventStart >= dtCSExistingDisconnectStart && dtCSDisConnectEventStart < dtCSExistingDisconnectEnd) || (dtCSDisConnectEventEnd > dtCSExistingDisconnectStart && dtCSDisConnectEventEnd <= dtCSExistingDisconnectEnd))
                                                                 {
                                                                     EventMatchFound = true;
                                                                     break;

@@ -36,10 +36,10 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 
             DateTime dtBeginTime = DateTime.MinValue;
             DateTime dtEndTime = DateTime.MinValue;
-            TimeSpan tsRelativeTime = TimeSpan.MinValue;
+            TimeSpan sessionDuration = TimeSpan.MinValue;
 
             TherapySession therapySession = null;
-            VentilatorTrendSummary vrs = null;
+            VentilatorTrendSummary ventTrend = null;
 
             IList<TherapySession> sessionList = null;
 
@@ -59,61 +59,61 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             if (Encore.Utilities.Utility.IsSqlDateTime(xmlNodeSessionEndTime.InnerText.Trim()) == true)
                             {
                                 dtEndTime = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeSessionEndTime.InnerText.Trim()), tzOffset);
-                                tsRelativeTime = dtEndTime - dtBeginTime;
-                                therapySession.Duration = tsRelativeTime;
+                                sessionDuration = dtEndTime - dtBeginTime;
+                                therapySession.Duration = sessionDuration;
                             }
 
                             xmlNodeMode = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "TMT");
                             if ((xmlNodeMode != null) && (xmlNodeMode.InnerText.Trim().Length > 0))
                             {
                                 intMode = Convert.ToInt32(xmlNodeMode.InnerText.Trim());
-                                vrs = new VentilatorTrendSummary(GetTherapyDeviceMode((EPTherapyModeTypes)intMode));
+                                ventTrend = new VentilatorTrendSummary(GetTherapyDeviceMode((EPTherapyModeTypes)intMode));
                                 xmlNodeAvgBreathRate = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "ABR");
                                 if ((xmlNodeAvgBreathRate != null) && (xmlNodeAvgBreathRate.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgBreathRate = Convert.ToSingle(xmlNodeAvgBreathRate.InnerText.Trim());
+                                    ventTrend.AvgBreathRate = Convert.ToSingle(xmlNodeAvgBreathRate.InnerText.Trim());
                                 }
                                 xmlNodeAvgTrigBreath = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "APTB");
                                 if ((xmlNodeAvgTrigBreath != null) && (xmlNodeAvgTrigBreath.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgTrigBreath = Convert.ToSingle(xmlNodeAvgTrigBreath.InnerText.Trim());
+                                    ventTrend.AvgTrigBreath = Convert.ToSingle(xmlNodeAvgTrigBreath.InnerText.Trim());
                                 }
                                 xmlNodeApneaCount = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AEC");
                                 if ((xmlNodeApneaCount != null) && (xmlNodeApneaCount.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.ApneaCount = Convert.ToUInt32(xmlNodeApneaCount.InnerText.Trim());
+                                    ventTrend.ApneaCount = Convert.ToUInt32(xmlNodeApneaCount.InnerText.Trim());
                                 }
                                 xmlNodeAvgIPAP = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AAIC");
                                 if ((xmlNodeAvgIPAP != null) && (xmlNodeAvgIPAP.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgIPAP = Convert.ToSingle(xmlNodeAvgIPAP.InnerText.Trim());
+                                    ventTrend.AvgIPAP = Convert.ToSingle(xmlNodeAvgIPAP.InnerText.Trim());
                                 }
                                 xmlNodeAvgEPAP = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AAE");
                                 if ((xmlNodeAvgEPAP != null) && (xmlNodeAvgEPAP.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgEPAP = Convert.ToSingle(xmlNodeAvgEPAP.InnerText.Trim());
+                                    ventTrend.AvgEPAP = Convert.ToSingle(xmlNodeAvgEPAP.InnerText.Trim());
                                 }
                                 xmlNodeAvgPeakInsFlow = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "APIF");
                                 if ((xmlNodeAvgPeakInsFlow != null) && (xmlNodeAvgPeakInsFlow.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgPeakInsFlow = Convert.ToSingle(xmlNodeAvgPeakInsFlow.InnerText.Trim());
+                                    ventTrend.AvgPeakInsFlow = Convert.ToSingle(xmlNodeAvgPeakInsFlow.InnerText.Trim());
                                 }
                                 xmlNodeAvgLeak = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AL");
                                 if ((xmlNodeAvgLeak != null) && (xmlNodeAvgLeak.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                                    ventTrend.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
                                 }
                                 xmlNodeTiTotal = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "ATTP");
                                 if ((xmlNodeTiTotal != null) && (xmlNodeTiTotal.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgTiTotal = Convert.ToSingle(xmlNodeTiTotal.InnerText.Trim());
+                                    ventTrend.AvgTiTotal = Convert.ToSingle(xmlNodeTiTotal.InnerText.Trim());
                                 }
                                 xmlNodeAvgExhaledTidal = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AETV");
                                 if ((xmlNodeAvgExhaledTidal != null) && (xmlNodeAvgExhaledTidal.InnerText.Trim().Length > 0))
                                 {
-                                    vrs.AvgExhaledTidal = Convert.ToSingle(xmlNodeAvgExhaledTidal.InnerText.Trim());
+                                    ventTrend.AvgExhaledTidal = Convert.ToSingle(xmlNodeAvgExhaledTidal.InnerText.Trim());
                                 }
-                                therapySession.AddStatistics(vrs);
+                                therapySession.AddStatistics(ventTrend);
                             }
 
                             if (therapySession != null)
