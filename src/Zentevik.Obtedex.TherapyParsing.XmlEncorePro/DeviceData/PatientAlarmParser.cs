@@ -25,35 +25,35 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
         //   ElectricalTestFailures
         //   SensorParameterFailure
         //   SafetyCheckFailures
-        public void ParsePatientAlarms(XmlNode xmlNodeParent2, TherapySession therapySessionContainer)
+        public void ParsePatientAlarms(XmlNode xmlNodeParent, TherapySession therapySessionContainer)
         {
             
-            XmlNode xmlNodePatientAlarmsRecordings = Utility.GetChildNode(xmlNodeParent2, "PatientAlarms");
+            XmlNode xmlNodePatientAlarmsRecordings = Utility.GetChildNode(xmlNodeParent, "PatientAlarms");
             if (xmlNodePatientAlarmsRecordings != null)
             {
                 AssignPatientAlarms(xmlNodePatientAlarmsRecordings.ChildNodes, therapySessionContainer);
             }
 
-            XmlNode xmlNodeDeviceAlarms = Utility.GetChildNode(xmlNodeParent2, "DeviceAlarms");
+            XmlNode xmlNodeDeviceAlarms = Utility.GetChildNode(xmlNodeParent, "DeviceAlarms");
             if (xmlNodeDeviceAlarms != null)
             {
                 AssignDeviceAlarms(xmlNodeDeviceAlarms.ChildNodes, therapySessionContainer);
             }
 
-            XmlNode nodeForcedRestartEvents = Utility.GetChildNode(xmlNodeParent2, "ForcedRestartEvent");
-            XmlNode nodeElectricalTestFailures = Utility.GetChildNode(xmlNodeParent2, "ElectricalTestFailure");
-            XmlNode nodeSensorParameterFailures = Utility.GetChildNode(xmlNodeParent2, "SensorParameterFailure");
-            XmlNode nodeSafetyCheckFailures = Utility.GetChildNode(xmlNodeParent2, "SafetyCheckFailure");
+            XmlNode nodeForcedRestartEvents = Utility.GetChildNode(xmlNodeParent, "ForcedRestartEvent");
+            XmlNode nodeElectricalTestFailures = Utility.GetChildNode(xmlNodeParent, "ElectricalTestFailure");
+            XmlNode nodeSensorParameterFailures = Utility.GetChildNode(xmlNodeParent, "SensorParameterFailure");
+            XmlNode nodeSafetyCheckFailures = Utility.GetChildNode(xmlNodeParent, "SafetyCheckFailure");
 
-            int tempItem = 0;
+            int alarmCount = 0;
             Patient_Alarm pa = null;
             List<Patient_Alarm> list = null;
 
             // Forced Restart Events
             if (nodeForcedRestartEvents != null)
             {
-                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeForcedRestartEvents, "ForcedRestartCount"));
-                if (tempItem > 0)
+                alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeForcedRestartEvents, "ForcedRestartCount"));
+                if (alarmCount > 0)
                 {
                     list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ForcedRestartEvents] as List<Patient_Alarm>;
 
@@ -67,8 +67,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             // Electrical Test Failures
             if (nodeElectricalTestFailures != null)
             {
-                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeElectricalTestFailures, "ElectricalTestFailureCount"));
-                if (tempItem > 0)
+                alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeElectricalTestFailures, "ElectricalTestFailureCount"));
+                if (alarmCount > 0)
                 {
                     list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ElectricalTestFailures] as List<Patient_Alarm>;
 
@@ -82,8 +82,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             // Sensor Parameter Failure
             if (nodeSensorParameterFailures != null)
             {
-                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeSensorParameterFailures, "SensorParameterFailureCount"));
-                if (tempItem > 0)
+                alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeSensorParameterFailures, "SensorParameterFailureCount"));
+                if (alarmCount > 0)
                 {
                     list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.SensorParameterFailures] as List<Patient_Alarm>;
 
@@ -98,8 +98,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             // SafetyCheckFailures
             if (nodeSafetyCheckFailures != null)
             {
-                tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeSafetyCheckFailures, "SafetyCheckFailureCount"));
-                if (tempItem > 0)
+                alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodeSafetyCheckFailures, "SafetyCheckFailureCount"));
+                if (alarmCount > 0)
                 {
                     list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.SafetyCheckFailures] as List<Patient_Alarm>;
 
@@ -123,7 +123,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
         //   Reserved – Internal Test
         private void AssignPatientAlarms(XmlNodeList xmlNodeList, TherapySession therapySessionContainer)
         {
-            int tempItem;
+            int alarmCount;
             List<Patient_Alarm> list = null;           
             Patient_Alarm pa = null;
 
@@ -134,9 +134,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 switch (nodePatientAlarm.Name)
                 {
                     case "PressureValveMalfunction":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
 
-                        if (tempItem > 0)
+                        if (alarmCount > 0)
                         {                                                                                                         
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.PressureValveMalfunction] as List<Patient_Alarm>;
 
@@ -147,8 +147,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "AutoReleaseTilt":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {                                                        
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.AutoReleaseTilt] as List<Patient_Alarm>;
 
@@ -159,8 +159,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "SetupAlarm":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.SetupAlarm] as List<Patient_Alarm>;
 
@@ -171,8 +171,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "LowMinuteVentilation":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.LowMinuteVentilation] as List<Patient_Alarm>;
 
@@ -183,8 +183,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "Hyperventilation":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.Hyperventilation] as List<Patient_Alarm>;
 
@@ -195,8 +195,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "HighLeak":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.HighLeak] as List<Patient_Alarm>;
 
@@ -207,8 +207,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "LowBattery":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.LowBattery] as List<Patient_Alarm>;
 
@@ -219,8 +219,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "ApneaAlarm":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ApneaAlarm] as List<Patient_Alarm>;
 
@@ -231,8 +231,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         }
                         break;
                     case "ReservedInternalTest":
-                        tempItem = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
-                        if (tempItem > 0)
+                        alarmCount = Utility.GetSafeInt(Utility.GetAttributeValueByName(nodePatientAlarm, "Count"));
+                        if (alarmCount > 0)
                         {
                             list = therapySessionContainer.PatientAlarms[(int)Patient_AlarmsIndex.ReservedInternalTest] as List<Patient_Alarm>;
 

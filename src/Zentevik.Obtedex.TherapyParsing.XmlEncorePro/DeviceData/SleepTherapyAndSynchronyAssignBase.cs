@@ -33,18 +33,18 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
             {
                 if (xmlNodeSessions.HasChildNodes)
                 {
-                    foreach (XmlNode xmlNodeSleepTherapyData2 in xmlNodeSessions.ChildNodes)
+                    foreach (XmlNode xmlNodeSessionData in xmlNodeSessions.ChildNodes)
                     {
-                        if (xmlNodeSleepTherapyData2.Name == "SleepTherapyData")
+                        if (xmlNodeSessionData.Name == "SleepTherapyData")
                         {
-                            // parse the session settings by creating a new TherapySetting list for each set parsed off the xmlNodeSleepTherapyData2 node
+                            // parse the session settings by creating a new TherapySetting list for each set parsed off the xmlNodeSessionData node
                             
                             // general device setting are copied to each new profile session
                             IDictionary<string, TherapySetting> sleepTherapyAndSynchronySessionSettings = new Dictionary<string, TherapySetting>(deviceSettings);
                             TherapySetting therapySettingSleepComfortFeatures = null;
 
                             setName = "SleepComfortFeaturesSettings";
-                            XmlNode xmlNodeSleepComfortFeaturesSettings = Utility.GetChildNode(xmlNodeSleepTherapyData2, setName);
+                            XmlNode xmlNodeSleepComfortFeaturesSettings = Utility.GetChildNode(xmlNodeSessionData, setName);
 
                             if (xmlNodeSleepComfortFeaturesSettings != null)
                             {
@@ -77,7 +77,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             SessionInfo sessionInfoContainer = null;
 
                             setName = "SleepTherapyConfiguration";
-                            XmlNode xmlNodeSleepTherapyConfiguration = Utility.GetChildNode(xmlNodeSleepTherapyData2, setName);
+                            XmlNode xmlNodeSleepTherapyConfiguration = Utility.GetChildNode(xmlNodeSessionData, setName);
 
                             if (xmlNodeSleepTherapyConfiguration != null)
                             {
@@ -161,7 +161,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 }
                             }
 
-                            AssignClinicalPanel(xmlNodeSleepTherapyData2, therapySessionContainer, SourceCategories.StandardRAD, DeviceDataSource.SleepTherapy);
+                            AssignClinicalPanel(xmlNodeSessionData, therapySessionContainer, SourceCategories.StandardRAD, DeviceDataSource.SleepTherapy);
                         }
                     }
                 }
