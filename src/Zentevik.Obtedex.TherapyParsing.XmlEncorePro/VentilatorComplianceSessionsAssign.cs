@@ -27,7 +27,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
 			TimeSpan relativeTimeSpan;
 
 			int intMode = 0;
-			TherapyModes Mode = TherapyModes.Unknown;
+			TherapyModes mode = TherapyModes.Unknown;
 
 			XmlNode xmlNodeCompSessionType = null;
 			int intCompSessionType = 0;
@@ -55,7 +55,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             if (xmlNodeMode.InnerText.Trim().Length > 0)
                             {
                                 intMode = Convert.ToInt32(xmlNodeMode.InnerText.Trim());
-                                Mode = GetTherapyDeviceMode((EPTherapyModeTypes)intMode);
+                                mode = GetTherapyDeviceMode((EPTherapyModeTypes)intMode);
                             }
 
                             xmlNodeSessionEndTime = Encore.Utilities.Utility.GetChildNode(nodeCS, "ET");
@@ -68,27 +68,27 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             switch ((EPComplianceSessionTypes)intCompSessionType)
                             {
                                 case EPComplianceSessionTypes.ClassicSession:
-                                    foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession itSS in xmlDeviceDataDownload.ShortTermSessions)
+                                    foreach (TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (Mode != TherapyModes.Unknown)
+                                        if (mode != TherapyModes.Unknown)
                                         {
-                                            if ((dtBeginTime >= itSS.SessionStartTime) && (dtEndTime <= (itSS.SessionStartTime + itSS.Duration)))
+                                            if ((dtBeginTime >= therapySession.SessionStartTime) && (dtEndTime <= (therapySession.SessionStartTime + therapySession.Duration)))
                                             {
-                                                itSS.TherapyMode = Mode;
+                                                therapySession.TherapyMode = mode;
                                                 //This is a classic session
 
-                                                relativeTimeSpan = DeviceEvent.CalcRelativeTime(itSS.SessionStartTime, dtBeginTime);
+                                                relativeTimeSpan = DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, dtBeginTime);
                                                 sce = new StateChangeEvent(StateChangeEventType.Start, relativeTimeSpan);
                                                 sce.Duration = dtEndTime - dtBeginTime;
-                                                itSS.AddEvent(sce);
+                                                therapySession.AddEvent(sce);
 
                                                 sce = new StateChangeEvent(StateChangeEventType.End, relativeTimeSpan);
                                                 sce.Duration = dtEndTime - dtBeginTime;
-                                                itSS.AddEvent(sce);
+                                                therapySession.AddEvent(sce);
 
                                                 ClassicComplianceEventLogAssign complianceSession
                                                 = new ClassicComplianceEventLogAssign
-                                                      (xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset, nodeCS, itSS, itSS.SessionStartTime,
+                                                      (xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset, nodeCS, therapySession, therapySession.SessionStartTime,
                                                        (EPComplianceSessionTypes)intCompSessionType);
                                                 complianceSession.Assign();
                                                 break;
@@ -97,23 +97,23 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                     }
                                     break;
                                 case EPComplianceSessionTypes.ClassicWithConnects:
-                                    foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.TherapySession itSS in xmlDeviceDataDownload.ShortTermSessions)
+                                    foreach (TherapySession therapySession in xmlDeviceDataDownload.ShortTermSessions)
                                     {
-                                        if (Mode != TherapyModes.Unknown)
+                                        if (mode != TherapyModes.Unknown)
                                         {
-                                            if ((dtBeginTime >= itSS.SessionStartTime) && (dtEndTime <= (itSS.SessionStartTime + itSS.Duration)))
+                                            if ((dtBeginTime >= therapySession.SessionStartTime) && (dtEndTime <= (therapySession.SessionStartTime + therapySession.Duration)))
                                             {
-                                                itSS.TherapyMode = Mode;
+                                                therapySession.TherapyMode = mode;
                                                 //This is a Classic with Connects
 
-                                                relativeTimeSpan = DeviceEvent.CalcRelativeTime(itSS.SessionStartTime, dtBeginTime);
+                                                relativeTimeSpan = DeviceEvent.CalcRelativeTime(therapySession.SessionStartTime, dtBeginTime);
                                                 sce = new StateChangeEvent(StateChangeEventType.Start, relativeTimeSpan);
                                                 sce.Duration = dtEndTime - dtBeginTime;
-                                                itSS.AddEvent(sce);
+                                                therapySession.AddEvent(sce);
 
                                                 ClassicComplianceEventLogAssign complianceSession
                                                 = new ClassicComplianceEventLogAssign
-                                                      (xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset, nodeCS, itSS, itSS.SessionStartTime,
+                                                      (xmlNodeDeviceDataDownload, xmlDeviceDataDownload, tzOffset, nodeCS, therapySession, therapySession.SessionStartTime,
                                                        (EPComplianceSessionTypes)intCompSessionType);
                                                 complianceSession.Assign();
                                                 break;
