@@ -76,7 +76,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                         {
                                             therapySession.TherapyMode = therapyMode;
 
-                                            foreach (Zentevik.Obtedex.TherapyDataContainers.PTD.Events.DeviceEvent deviceEvent in therapySession.EventLog)
+                                            foreach (DeviceEvent deviceEvent in therapySession.EventLog)
                                             {
                                                 if (deviceEvent.EventType == DeviceEventCategory.StateChange)
                                                 {
