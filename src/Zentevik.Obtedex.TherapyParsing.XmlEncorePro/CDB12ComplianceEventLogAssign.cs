@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using System.Collections.Generic;
 using Zentevik.Obtedex.TherapyDataContainers.DataParsing.XmlEncorePro;
@@ -84,13 +85,13 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeABR = node.GetChildNode("ABR");
                                 if (xmlNodeABR != null && xmlNodeABR.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgBreathRate = System.Convert.ToSingle(xmlNodeABR.InnerText.Trim());
+                                    ventTrend2.AvgBreathRate = System.Convert.ToSingle(xmlNodeABR.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAPTB = node.GetChildNode("APTB");
                                 if (xmlNodeAPTB != null && xmlNodeAPTB.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgTrigBreath = System.Convert.ToSingle(xmlNodeAPTB.InnerText.Trim());
+                                    ventTrend2.AvgTrigBreath = System.Convert.ToSingle(xmlNodeAPTB.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAEC = node.GetChildNode("AEC");
@@ -102,79 +103,79 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeAAI = node.GetChildNode("AAI");
                                 if (xmlNodeAAI != null && xmlNodeAAI.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgIPAP = System.Convert.ToSingle(xmlNodeAAI.InnerText.Trim());
+                                    ventTrend2.AvgIPAP = System.Convert.ToSingle(xmlNodeAAI.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAAE = node.GetChildNode("AAE");
                                 if (xmlNodeAAE != null && xmlNodeAAE.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgEPAP = System.Convert.ToSingle(xmlNodeAAE.InnerText.Trim());
+                                    ventTrend2.AvgEPAP = System.Convert.ToSingle(xmlNodeAAE.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAPIF = node.GetChildNode("APIF");
                                 if (xmlNodeAPIF != null && xmlNodeAPIF.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgPeakInsFlow = System.Convert.ToSingle(xmlNodeAPIF.InnerText.Trim());
+                                    ventTrend2.AvgPeakInsFlow = System.Convert.ToSingle(xmlNodeAPIF.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAL = node.GetChildNode("AL");
                                 if (xmlNodeAL != null && xmlNodeAL.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgLeak = System.Convert.ToSingle(xmlNodeAL.InnerText.Trim());
+                                    ventTrend2.AvgLeak = System.Convert.ToSingle(xmlNodeAL.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeATTP = node.GetChildNode("ATTP");
                                 if (xmlNodeATTP != null && xmlNodeATTP.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgTiTotal = System.Convert.ToSingle(xmlNodeATTP.InnerText.Trim());
+                                    ventTrend2.AvgTiTotal = System.Convert.ToSingle(xmlNodeATTP.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAPI = node.GetChildNode("API");
                                 if (xmlNodeAPI != null && xmlNodeAPI.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgPeakIPAP = System.Convert.ToSingle(xmlNodeAPI.InnerText.Trim());
+                                    ventTrend2.AvgPeakIPAP = System.Convert.ToSingle(xmlNodeAPI.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeAETV = node.GetChildNode("AETV");
                                 if (xmlNodeAETV != null && xmlNodeAETV.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.AvgExhaledTidal = System.Convert.ToSingle(xmlNodeAETV.InnerText.Trim());
+                                    ventTrend2.AvgExhaledTidal = System.Convert.ToSingle(xmlNodeAETV.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeMINIS = node.GetChildNode("MINIS");
                                 if (xmlNodeMINIS != null && xmlNodeMINIS.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.MinIPAPSetting = System.Convert.ToSingle(xmlNodeMINIS.InnerText.Trim());
+                                    ventTrend2.MinIPAPSetting = System.Convert.ToSingle(xmlNodeMINIS.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeMAXIS = node.GetChildNode("MAXIS");
                                 if (xmlNodeMAXIS != null && xmlNodeMAXIS.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.MaxIPAPSetting = System.Convert.ToSingle(xmlNodeMAXIS.InnerText.Trim());
+                                    ventTrend2.MaxIPAPSetting = System.Convert.ToSingle(xmlNodeMAXIS.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodePNIPB = node.GetChildNode("PNIPB");
                                 if (xmlNodePNIPB != null && xmlNodePNIPB.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.PctNightInPeriodicBreathing = System.Convert.ToSingle(xmlNodePNIPB.InnerText.Trim());
+                                    ventTrend2.PctNightInPeriodicBreathing = System.Convert.ToSingle(xmlNodePNIPB.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodePNIC = node.GetChildNode("PNIC");
                                 if (xmlNodePNIC != null && xmlNodePNIC.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.PctNightInCSR = System.Convert.ToSingle(xmlNodePNIC.InnerText.Trim());
+                                    ventTrend2.PctNightInCSR = System.Convert.ToSingle(xmlNodePNIC.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeML = node.GetChildNode("ML");
                                 if (xmlNodeML != null && xmlNodeML.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.MaxLeak = System.Convert.ToSingle(xmlNodeML.InnerText.Trim());
+                                    ventTrend2.MaxLeak = System.Convert.ToSingle(xmlNodeML.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeNPL = node.GetChildNode("NPL");
                                 if (xmlNodeNPL != null && xmlNodeNPL.InnerText.Trim().Length > 0)
                                 {
-                                    ventTrend2.NinetyPctLeak = System.Convert.ToSingle(xmlNodeNPL.InnerText.Trim());
+                                    ventTrend2.NinetyPctLeak = System.Convert.ToSingle(xmlNodeNPL.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
 
                                 xmlNodeLLM = node.GetChildNode("LLM");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Zentevik.Obtedex.TherapyDataContainers.DataParsing.XmlEncorePro;
 using Zentevik.Obtedex.TherapyDataContainers;
@@ -64,7 +65,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         xmlNodeV = node.GetChildNode("V");
                         if (xmlNodeV != null && xmlNodeV.InnerText.Trim().Length > 0)
                         {
-                            fVal = System.Convert.ToSingle(xmlNodeV.InnerText.Trim());
+                            fVal = System.Convert.ToSingle(xmlNodeV.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
 
                         if (sessionStartTime != DateTime.MinValue && dtST1 != DateTime.MinValue )

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Xml;
 using Encore.Utilities;
@@ -88,37 +89,37 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         xmlNodeNinetyPctLeak = Utility.GetChildNode(xmlNode, "NPL");
                         if (xmlNodeNinetyPctLeak != null && xmlNodeNinetyPctLeak.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.NinetyPctLeak = Convert.ToSingle(xmlNodeNinetyPctLeak.InnerText.Trim());
+                            smartAutoTrend.NinetyPctLeak = Convert.ToSingle(xmlNodeNinetyPctLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeMaxTitratedCPAP = Utility.GetChildNode(xmlNode, "MAXP");
                         if (xmlNodeMaxTitratedCPAP != null && xmlNodeMaxTitratedCPAP.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.MaxTitratedCPAP = Convert.ToSingle(xmlNodeMaxTitratedCPAP.InnerText.Trim());
+                            smartAutoTrend.MaxTitratedCPAP = Convert.ToSingle(xmlNodeMaxTitratedCPAP.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeMinTitratedCPAP = Utility.GetChildNode(xmlNode, "MINP");
                         if (xmlNodeMinTitratedCPAP != null && xmlNodeMinTitratedCPAP.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.MinTitratedCPAP = Convert.ToSingle(xmlNodeMinTitratedCPAP.InnerText.Trim());
+                            smartAutoTrend.MinTitratedCPAP = Convert.ToSingle(xmlNodeMinTitratedCPAP.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeAvgPressure = Utility.GetChildNode(xmlNode, "AVGP");
                         if (xmlNodeAvgPressure != null && xmlNodeAvgPressure.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.AvgPressure = Convert.ToSingle(xmlNodeAvgPressure.InnerText.Trim());
+                            smartAutoTrend.AvgPressure = Convert.ToSingle(xmlNodeAvgPressure.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeNinetyPctPressure = Utility.GetChildNode(xmlNode, "NPP");
                         if (xmlNodeNinetyPctPressure != null && xmlNodeNinetyPctPressure.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.NinetyPctPressure = Convert.ToSingle(xmlNodeNinetyPctPressure.InnerText.Trim());
+                            smartAutoTrend.NinetyPctPressure = Convert.ToSingle(xmlNodeNinetyPctPressure.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeMaxLeak = Utility.GetChildNode(xmlNode, "ML");
                         if (xmlNodeMaxLeak != null && xmlNodeMaxLeak.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
+                            smartAutoTrend.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeAvgLeak = Utility.GetChildNode(xmlNode, "AL");
                         if (xmlNodeAvgLeak != null && xmlNodeAvgLeak.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                            smartAutoTrend.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeNRAHIndex = Utility.GetChildNode(xmlNode, "N");
                         if (xmlNodeNRAHIndex != null && xmlNodeNRAHIndex.InnerText.Trim().Length > 0)
@@ -163,12 +164,12 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         xmlNodeMinProfilePressureSetting = Utility.GetChildNode(xmlNode, "MINPS");
                         if (xmlNodeMinProfilePressureSetting != null && xmlNodeMinProfilePressureSetting.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.OverallMinPressureSetting = Convert.ToSingle(xmlNodeMinProfilePressureSetting.InnerText.Trim());
+                            smartAutoTrend.OverallMinPressureSetting = Convert.ToSingle(xmlNodeMinProfilePressureSetting.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
                         xmlNodeMaxProfilePressureSetting = Utility.GetChildNode(xmlNode, "MAXPS");
                         if (xmlNodeMaxProfilePressureSetting != null && xmlNodeMaxProfilePressureSetting.InnerText.Trim().Length > 0)
                         {
-                            smartAutoTrend.OverallMaxPressureSetting = Convert.ToSingle(xmlNodeMaxProfilePressureSetting.InnerText.Trim());
+                            smartAutoTrend.OverallMaxPressureSetting = Convert.ToSingle(xmlNodeMaxProfilePressureSetting.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
 
                         therapySession.AddStatistics(smartAutoTrend);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Encore.Utilities;
 using Zentevik.Obtedex.TherapyDataContainers;
@@ -165,7 +166,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                     xmlNodeComplianceEventValue = Utility.GetChildNode(complianceEvent, "V");
                     if (xmlNodeComplianceEventValue != null && xmlNodeComplianceEventValue.InnerText.Trim().Length > 0)
                     {
-                        fValue = Convert.ToSingle(xmlNodeComplianceEventValue.InnerText.Trim());
+                        fValue = Convert.ToSingle(xmlNodeComplianceEventValue.InnerText.Trim(), CultureInfo.InvariantCulture);
                     }
 
                     if (shortTermSession.SessionStartTime != DateTime.MinValue && dtStartTime != DateTime.MinValue)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Zentevik.Obtedex.TherapyDataContainers;
 using Zentevik.Obtedex.TherapyDataContainers.PTD;
@@ -151,7 +152,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         xmlNodeValue = Encore.Utilities.Utility.GetChildNode(complianceEvent, "V");
                         if ((xmlNodeValue != null) && (xmlNodeValue.InnerText.Trim().Length > 0))
                         {
-                            complianceEventValue = Convert.ToSingle(xmlNodeValue.InnerText.Trim());
+                            complianceEventValue = Convert.ToSingle(xmlNodeValue.InnerText.Trim(), CultureInfo.InvariantCulture);
                         }
 
                         if (shortTermSession.SessionStartTime != DateTime.MinValue && complianceEventStart != DateTime.MinValue)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml;
 using Zentevik.Obtedex.TherapyDataContainers.DataParsing.XmlEncorePro;
 using Zentevik.Obtedex.TherapyDataContainers.PTD.Statistics.SessionSummary;
@@ -149,17 +150,17 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeLeak90Pc = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "NPL");
                                 if ((xmlNodeLeak90Pc != null) && (xmlNodeLeak90Pc.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.NinetyPctLeak = Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim());
+                                    therapySummary.NinetyPctLeak = Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "AL");
                                 if ((xmlNodeAvgLeak != null) && (xmlNodeAvgLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                                    therapySummary.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeMaxLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "ML");
                                 if ((xmlNodeMaxLeak != null) && (xmlNodeMaxLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
+                                    therapySummary.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeSecondsOfApnea = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "SIA");
                                 if ((xmlNodeSecondsOfApnea != null) && (xmlNodeSecondsOfApnea.InnerText.Trim().Length > 0))
@@ -193,7 +194,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                             xmlNodePressureValue = Encore.Utilities.Utility.GetChildNode(xmlNodeChild, "V");
                                             if ((xmlNodePressureValue != null) && (xmlNodePressureValue.InnerText.Trim().Length > 0))
                                             {
-                                                pressureValue = Convert.ToSingle(xmlNodePressureValue.InnerText.Trim());
+                                                pressureValue = Convert.ToSingle(xmlNodePressureValue.InnerText.Trim(), CultureInfo.InvariantCulture);
 
                                                 switch ((EPPressureTypes)pressureTypeAsInt)
                                                 {
@@ -392,17 +393,17 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeLeak90Pc = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "NPL");
                                 if ((xmlNodeLeak90Pc != null) && (xmlNodeLeak90Pc.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.NinetyPctLeak = Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim());
+                                    therapySummary.NinetyPctLeak = Convert.ToSingle(xmlNodeLeak90Pc.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "AL");
                                 if ((xmlNodeAvgLeak != null) && (xmlNodeAvgLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                                    therapySummary.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeMaxLeak = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "ML");
                                 if ((xmlNodeMaxLeak != null) && (xmlNodeMaxLeak.InnerText.Trim().Length > 0))
                                 {
-                                    therapySummary.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim());
+                                    therapySummary.MaxLeak = Convert.ToSingle(xmlNodeMaxLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeSecondsOfApnea = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "SIA");
                                 if ((xmlNodeSecondsOfApnea != null) && (xmlNodeSecondsOfApnea.InnerText.Trim().Length > 0))
@@ -422,7 +423,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                             xmlNodePressureValue = Encore.Utilities.Utility.GetChildNode(xmlNodeChild, "V");
                                             if ((xmlNodePressureValue != null) && (xmlNodePressureValue.InnerText.Trim().Length > 0))
                                             {
-                                                pressureValue = Convert.ToSingle(xmlNodePressureValue.InnerText.Trim());
+                                                pressureValue = Convert.ToSingle(xmlNodePressureValue.InnerText.Trim(), CultureInfo.InvariantCulture);
 
                                                 switch ((EPPressureTypes)pressureTypeAsInt)
                                                 {

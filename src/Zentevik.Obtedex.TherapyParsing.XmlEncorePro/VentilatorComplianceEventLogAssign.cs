@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Encore.Utilities;
 
 using Zentevik.Obtedex.TherapyDataContainers;
@@ -71,12 +72,12 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeAvgBreathRate = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "ABR");
                                 if ((xmlNodeAvgBreathRate != null) && (xmlNodeAvgBreathRate.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgBreathRate = Convert.ToSingle(xmlNodeAvgBreathRate.InnerText.Trim());
+                                    ventTrend.AvgBreathRate = Convert.ToSingle(xmlNodeAvgBreathRate.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgTrigBreath = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "APTB");
                                 if ((xmlNodeAvgTrigBreath != null) && (xmlNodeAvgTrigBreath.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgTrigBreath = Convert.ToSingle(xmlNodeAvgTrigBreath.InnerText.Trim());
+                                    ventTrend.AvgTrigBreath = Convert.ToSingle(xmlNodeAvgTrigBreath.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeApneaCount = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AEC");
                                 if ((xmlNodeApneaCount != null) && (xmlNodeApneaCount.InnerText.Trim().Length > 0))
@@ -86,32 +87,32 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                                 xmlNodeAvgIPAP = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AAIC");
                                 if ((xmlNodeAvgIPAP != null) && (xmlNodeAvgIPAP.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgIPAP = Convert.ToSingle(xmlNodeAvgIPAP.InnerText.Trim());
+                                    ventTrend.AvgIPAP = Convert.ToSingle(xmlNodeAvgIPAP.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgEPAP = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AAE");
                                 if ((xmlNodeAvgEPAP != null) && (xmlNodeAvgEPAP.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgEPAP = Convert.ToSingle(xmlNodeAvgEPAP.InnerText.Trim());
+                                    ventTrend.AvgEPAP = Convert.ToSingle(xmlNodeAvgEPAP.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgPeakInsFlow = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "APIF");
                                 if ((xmlNodeAvgPeakInsFlow != null) && (xmlNodeAvgPeakInsFlow.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgPeakInsFlow = Convert.ToSingle(xmlNodeAvgPeakInsFlow.InnerText.Trim());
+                                    ventTrend.AvgPeakInsFlow = Convert.ToSingle(xmlNodeAvgPeakInsFlow.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgLeak = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AL");
                                 if ((xmlNodeAvgLeak != null) && (xmlNodeAvgLeak.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim());
+                                    ventTrend.AvgLeak = Convert.ToSingle(xmlNodeAvgLeak.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeTiTotal = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "ATTP");
                                 if ((xmlNodeTiTotal != null) && (xmlNodeTiTotal.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgTiTotal = Convert.ToSingle(xmlNodeTiTotal.InnerText.Trim());
+                                    ventTrend.AvgTiTotal = Convert.ToSingle(xmlNodeTiTotal.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 xmlNodeAvgExhaledTidal = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "AETV");
                                 if ((xmlNodeAvgExhaledTidal != null) && (xmlNodeAvgExhaledTidal.InnerText.Trim().Length > 0))
                                 {
-                                    ventTrend.AvgExhaledTidal = Convert.ToSingle(xmlNodeAvgExhaledTidal.InnerText.Trim());
+                                    ventTrend.AvgExhaledTidal = Convert.ToSingle(xmlNodeAvgExhaledTidal.InnerText.Trim(), CultureInfo.InvariantCulture);
                                 }
                                 therapySession.AddStatistics(ventTrend);
                             }

@@ -56,6 +56,10 @@ namespace EncoreProImport.Tests
             Assert.Equal(9F, summary.AveragePressure);
             Assert.Equal(1 / 6F, TestData.Statistic<SleepTrendSummary>(withConnects).ApneaIndex, 5);
 
+            // a decimal point reads the same on a machine whose culture writes a decimal comma
+            download = TestData.Import(TestData.Load("Classic.xml", "<V>8</V>", "<V>8.5</V>"), "de-DE");
+            Assert.Equal(new[] { 8.5F, 10F }, download.ShortTermSessions[1].EventLog.OfType<PressureChangeEvent>().Select(e => e.Pressure));
+
             XMLDeviceDataDownload plus = TestData.Import(TestData.Load("Classic.xml", "<ClassicComplianceDownload>", "<ClassicComplianceDownload Plus=\"1\">"));
             Assert.Equal(DeviceDataSource.RealTime, plus.DataSource);
             Assert.Equal(SourceCategories.RSpan, plus.DataSourceCategory);

@@ -66,6 +66,11 @@ namespace EncoreProImport.Tests
             Assert.Equal(25F, first.EventLog.OfType<FlowEvent>().Single().Value);
             Assert.Empty(second.EventLog);
 
+            // a decimal point reads the same on a machine whose culture writes a decimal comma
+            first = TestData.Import(TestData.Load("REMstarAuto.xml", "<V>8</V>", "<V>8.5</V>"), "de-DE").ShortTermSessions[0];
+            Assert.Equal(8.5F, first.EventLog.OfType<PressureChangeEvent>().Single().Pressure);
+            Assert.Equal(9.5F, TestData.Statistic<SmartAutoTrendSummary>(first).AvgPressure);
+
             // a histogram row of an unknown pressure type is skipped, the others stay
             download = TestData.Import(TestData.Load("REMstarAuto.xml", "<P>8</P><PT>1</PT>", "<P>8</P><PT>4</PT>"));
             Assert.Equal(2, download.ShortTermSessions[0].PressureHistogram.CountersAtPressure.Count);

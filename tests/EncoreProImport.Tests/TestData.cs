@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -29,6 +30,23 @@ namespace EncoreProImport.Tests
         public static XMLDeviceDataDownload Import(XmlDocument document)
         {
             return (XMLDeviceDataDownload)new DeviceDataFactory(DeviceDataFactory.ImportVersions.EncorePro15).Create(document);
+        }
+
+        /// <summary>
+        /// Imports the document under the named culture, as on a machine of that locale.
+        /// </summary>
+        public static XMLDeviceDataDownload Import(XmlDocument document, string cultureName)
+        {
+            CultureInfo previous = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(cultureName);
+            try
+            {
+                return Import(document);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = previous;
+            }
         }
 
         public static T Statistic<T>(TherapySession session)
