@@ -38,6 +38,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 {
                     case "CS":
                         complianceSessionTypeInt = 0;
+                        utcComplianceSessionStartTime = DateTime.MinValue;
+                        utcComplianceSessionEndTime = DateTime.MinValue;
+                        enabledTherapy = PDC.TherapyModes.Unknown;
                         xmlNodeComplianceSessionType = EU.Utility.GetChildNode(xmlNodeChild, "CST");
                         if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                         {

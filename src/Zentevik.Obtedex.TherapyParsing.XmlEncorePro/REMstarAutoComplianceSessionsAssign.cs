@@ -107,6 +107,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 if (xmlNodeComplianceSession.Name == "CS")
                 {
                     iComplianceSessionType = 0;
+                    dtComplianceSessionStartTime = DateTime.MinValue;
+                    dtComplianceSessionEndTime = DateTime.MinValue;
+                    ecTherapyMode = TherapyModes.Unknown;
                     xmlNodeComplianceSessionType = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
                     if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                     {
@@ -221,6 +224,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 if (xmlNodeComplianceSession.Name == "CS")
                 {
                     iComplianceSessionModeTypeCode = 0;
+                    dtComplianceSessionStartTime = DateTime.MinValue;
+                    dtComplianceSessionEndTime = DateTime.MinValue;
+                    ecTherapyMode = TherapyModes.Unknown;
                     xmlNodeTherapyModeTypeCode = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
                     if (xmlNodeTherapyModeTypeCode.InnerText.Trim().Length > 0)
                     {

@@ -52,6 +52,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 if (xmlNodeComplianceSession.Name == "CS")
                 {
                     iComplianceSessionType = 0;
+                    dtComplianceSessionStartTime = DateTime.MinValue;
+                    ecTherapyMode = TherapyModes.Unknown;
                     xmlNodeComplianceSessionType = Utility.GetChildNode(xmlNodeComplianceSession, "CST");
                     if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                     {

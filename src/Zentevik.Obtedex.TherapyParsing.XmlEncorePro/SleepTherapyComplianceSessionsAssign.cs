@@ -116,6 +116,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 {
                     case "CS":
                         complianceSessionType = 0;
+                        dtAdjSessionStart = DateTime.MinValue;
+                        dtAdjSessionEnd = DateTime.MinValue;
+                        therapyDeviceMode = TherapyModes.Unknown;
                         xmlNodeComplianceSessionType = Utility.GetChildNode(node, "CST");
                         if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                         {
@@ -254,6 +257,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 {
                     case "CS":
                         complianceSessionType = 0;
+                        dtAdjCSConnectStart = DateTime.MinValue;
+                        dtAdjCSConnectEnd = DateTime.MinValue;
+                        therapyDeviceMode = TherapyModes.Unknown;
                         xmlNodeComplianceSessionType = Utility.GetChildNode(xmlNode, "CST");
                         if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                         {

@@ -36,6 +36,8 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 {
                     case "CS":
                         complianceSessionTypeAsInt = 0;
+                        therapySessionStart = DateTime.MinValue;
+                        therapyMode = TherapyModes.Unknown;
                         xmlNodeComplianceSessionType = Encore.Utilities.Utility.GetChildNode(xmlNodeComplianceSession, "CST");
                         if (xmlNodeComplianceSessionType.InnerText.Trim().Length > 0)
                         {

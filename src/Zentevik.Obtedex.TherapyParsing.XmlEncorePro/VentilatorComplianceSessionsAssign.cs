@@ -39,6 +39,9 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                     case "CS":
                         //Get the Session Type
                         intCompSessionType = 0;
+                        dtBeginTime = DateTime.MinValue;
+                        dtEndTime = DateTime.MinValue;
+                        mode = TherapyModes.Unknown;
                         xmlNodeCompSessionType = Encore.Utilities.Utility.GetChildNode(nodeCS, "CST");
                         if (xmlNodeCompSessionType.InnerText.Trim().Length > 0)
                         {

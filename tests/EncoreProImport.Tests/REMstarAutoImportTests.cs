@@ -66,6 +66,17 @@ namespace EncoreProImport.Tests
             Assert.Equal(25F, first.EventLog.OfType<FlowEvent>().Single().Value);
             Assert.Empty(second.EventLog);
 
+            // a CS without a mode takes none from the CS before it: no mode, state events or profile events
+            download = TestData.Import(TestData.Load("REMstarAuto.xml", "</REMstarAutoComplianceDownload>",
+                "<CS><CST>1</CST><ST>2026-01-06T22:30:00</ST><ET>2026-01-07T04:00:00</ET><TMT></TMT></CS>" +
+                "<CS><CST>2</CST><ST>2026-01-06T01:00:00</ST><ET>2026-01-06T01:45:00</ET><TMT></TMT><CE><CET>13</CET><ST>2026-01-06T01:30:00</ST><ET></ET><V>30</V></CE></CS></REMstarAutoComplianceDownload>"));
+            Assert.Single(download.ShortTermSessions[0].EventLog.OfType<FlowEvent>());
+            Assert.Equal(TherapyModes.Autotitrate, download.ShortTermSessions[1].TherapyMode);
+            Assert.Empty(download.ShortTermSessions[1].EventLog);
+            download = TestData.Import(TestData.Load("REMstarAuto.xml", "<CST>1</CST>", "<CST>5</CST>", "</REMstarAutoComplianceDownload>",
+                "<CS><CST>5</CST><ST>2026-01-06T22:30:00</ST><ET>2026-01-07T04:00:00</ET><TMT></TMT></CS></REMstarAutoComplianceDownload>"));
+            Assert.Empty(download.ShortTermSessions[1].EventLog);
+
             // a decimal point reads the same on a machine whose culture writes a decimal comma
             first = TestData.Import(TestData.Load("REMstarAuto.xml", "<V>8</V>", "<V>8.5</V>"), "de-DE").ShortTermSessions[0];
             Assert.Equal(8.5F, first.EventLog.OfType<PressureChangeEvent>().Single().Pressure);

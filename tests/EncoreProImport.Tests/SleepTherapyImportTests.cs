@@ -47,6 +47,15 @@ namespace EncoreProImport.Tests
             Assert.Equal(new TimeSpan(1, 15, 0), pressure.EventRelativeTime);
             Assert.Equal(TherapyEventType.Hypopnea, first.EventLog.OfType<TherapyEvent>().Single().Type);
 
+            // a CS without a mode takes none from the CS before it: no mode, state or profile events
+            download = TestData.Import(TestData.Load("SleepTherapy.xml", "<TMT>3</TMT></CS>", "<TMT></TMT></CS>", "</SleepTrendComplianceDownload>",
+                "<CS><CST>4</CST><ST>2026-01-06T02:00:00</ST><ET>2026-01-06T03:00:00</ET><TMT></TMT><CE><CET>18</CET><ST>2026-01-06T02:30:00</ST><ET></ET><V></V></CE></CS></SleepTrendComplianceDownload>"));
+            Assert.Equal(TherapyEventType.Hypopnea, download.ShortTermSessions[0].EventLog.OfType<TherapyEvent>().Single().Type);
+            Assert.Equal(TherapyModes.BiLevel, download.ShortTermSessions[1].TherapyMode);
+            Assert.Empty(download.ShortTermSessions[1].EventLog);
+            download = TestData.Import(TestData.Load("SleepTherapy.xml", "<CST>1</CST>", "<CST>5</CST>", "<TMT>3</TMT></CS>", "<TMT></TMT></CS>"));
+            Assert.Empty(download.ShortTermSessions[1].EventLog);
+
             // a STEL without a mode has no summary of its own
             download = TestData.Import(TestData.Load("SleepTherapy.xml", "<TMT>3</TMT><AI>", "<AI>"));
             Assert.Empty(download.ShortTermSessions[1].Statistics);

@@ -43,10 +43,13 @@ namespace EncoreProImport.Tests
             Assert.Equal(TimeSpan.FromHours(5), leak.Duration);
             Assert.Equal(6, first.EventLog.Count);
 
-            // a VCEL without a mode has no summary of its own; an apnea CE outlives the conversion
+            // a VCEL without a mode has no summary of its own; an apnea CE outlives the conversion;
+            // a CS without a mode takes none from the CS before it
             download = TestData.Import(TestData.Load("Ventilator.xml", "<TMT>9</TMT><ABR>12</ABR>", "<ABR>12</ABR>",
-                "<CE><CET>13</CET><ST>2026-01-05T23:00:00</ST>", "<CE><CET>18</CET><ST>2026-01-05T23:30:00</ST><ET></ET><V></V></CE><CE><CET>13</CET><ST>2026-01-05T23:00:00</ST>"));
+                "<CE><CET>13</CET><ST>2026-01-05T23:00:00</ST>", "<CE><CET>18</CET><ST>2026-01-05T23:30:00</ST><ET></ET><V></V></CE><CE><CET>13</CET><ST>2026-01-05T23:00:00</ST>",
+                "</VentComplianceDownload>", "<CS><CST>1</CST><ST>2026-01-06T23:00:00</ST><ET>2026-01-07T01:00:00</ET><TMT></TMT><CE><CET>7</CET><ST>2026-01-06T23:30:00</ST><ET></ET><V>12</V></CE></CS></VentComplianceDownload>"));
             Assert.Empty(download.ShortTermSessions[1].Statistics);
+            Assert.Empty(download.ShortTermSessions[1].EventLog);
             Assert.Equal(TherapyEventType.ObstructiveApnea, download.ShortTermSessions[0].EventLog.OfType<TherapyEvent>().Single().Type);
         }
 
