@@ -423,7 +423,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         {
                             //first and second item 
                             nextTempObj = therapySessions[j + 1];
-                            if (therapySession.SessionStartTime > tempObj.SessionStartTime && therapySession.SessionStartTime < nextTempObj.SessionStartTime)
+                            if (therapySession.SessionStartTime >= tempObj.SessionStartTime && therapySession.SessionStartTime < nextTempObj.SessionStartTime)
                             {
                                 therapySessions.Insert(j + 1, therapySession);
                                 foundPlacement = true;
@@ -450,7 +450,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                 else
                 {
                     nextTempObj = therapySessions[j + 1];
-                    if (therapySession.SessionStartTime > tempObj.SessionStartTime && therapySession.SessionStartTime < nextTempObj.SessionStartTime)
+                    if (therapySession.SessionStartTime >= tempObj.SessionStartTime && therapySession.SessionStartTime < nextTempObj.SessionStartTime)
                     {
                         therapySessions.Insert(j + 1, therapySession); //placement found, so the j++ within the loop will account for that.
                         foundPlacement = true;

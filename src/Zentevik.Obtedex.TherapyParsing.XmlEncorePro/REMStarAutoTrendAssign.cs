@@ -75,7 +75,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                         therapySession.TherapyMode = TherapyModes.Autotitrate;
 
                         xmlNodeEndTime = Utility.GetChildNode(xmlNode, "ET");
-                        if (Utility.IsSqlDateTime(xmlNodeEndTime.InnerText.Trim()))
+                        if (xmlNodeEndTime != null && Utility.IsSqlDateTime(xmlNodeEndTime.InnerText.Trim()))
                         {
                             dtSessionEndTime = Utility.ToUTCTime(Convert.ToDateTime(xmlNodeEndTime.InnerText.Trim()), this.tzOffset);
 

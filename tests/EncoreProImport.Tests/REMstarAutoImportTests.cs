@@ -77,6 +77,12 @@ namespace EncoreProImport.Tests
                 "<CS><CST>5</CST><ST>2026-01-06T22:30:00</ST><ET>2026-01-07T04:00:00</ET><TMT></TMT></CS></REMstarAutoComplianceDownload>"));
             Assert.Empty(download.ShortTermSessions[1].EventLog);
 
+            // an RSALTT without an ET gives no session and costs none of the others; one that starts as another is ordered beside it
+            download = TestData.Import(TestData.Load("REMstarAuto.xml", "<RSADE>",
+                "<RSALTT><ST>2026-01-07T22:00:00</ST><ET>2026-01-08T05:00:00</ET></RSALTT><RSALTT><ST>2026-01-05T22:00:00</ST><ET>2026-01-06T01:00:00</ET></RSALTT>" +
+                "<RSALTT><ST>2026-01-08T22:00:00</ST></RSALTT><RSADE>"));
+            Assert.Equal(new[] { 5, 5, 6, 7 }, download.ShortTermSessions.Select(s => s.SessionStartTime.Day));
+
             // a decimal point reads the same on a machine whose culture writes a decimal comma
             first = TestData.Import(TestData.Load("REMstarAuto.xml", "<V>8</V>", "<V>8.5</V>"), "de-DE").ShortTermSessions[0];
             Assert.Equal(8.5F, first.EventLog.OfType<PressureChangeEvent>().Single().Pressure);
