@@ -66,7 +66,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             tSession = new TherapySession(sessionStartTime);
 
                             xmlNodeET = node.GetChildNode("ET");
-                            if (Utility.IsSqlDateTime(xmlNodeET.InnerText.Trim()))
+                            if (xmlNodeET != null && Utility.IsSqlDateTime(xmlNodeET.InnerText.Trim()))
                             {
                                 sessionEndTime = Utility.ToUTCTime(System.Convert.ToDateTime(xmlNodeET.InnerText.Trim()), tzOffset);
                                 sessionDuration = sessionEndTime - sessionStartTime;

@@ -95,7 +95,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             therapySessionStart = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeStartTime.InnerText.Trim()), tzOffset);
                             therapySession = new TherapySession(therapySessionStart);
                             xmlNodeEndTime = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "ET");
-                            if (Encore.Utilities.Utility.IsSqlDateTime(xmlNodeEndTime.InnerText.Trim()))  //device writes in UTC, is passed in here as Unspecified
+                            if (xmlNodeEndTime != null && Encore.Utilities.Utility.IsSqlDateTime(xmlNodeEndTime.InnerText.Trim()))  //device writes in UTC, is passed in here as Unspecified
                             {
                                 therapySessionEnd = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeEndTime.InnerText.Trim()), tzOffset);        
                                 sessionDuration = therapySessionEnd - therapySessionStart;
@@ -338,7 +338,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             therapySessionStart = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeStartTime.InnerText.Trim()), tzOffset);
                             therapySession = new TherapySession(therapySessionStart);
                             xmlNodeEndTime = Encore.Utilities.Utility.GetChildNode(xmlNodeDeviceEvent, "ET");
-                            if (Encore.Utilities.Utility.IsSqlDateTime(xmlNodeEndTime.InnerText.Trim()))  //device writes in UTC, is passed in here as Unspecified
+                            if (xmlNodeEndTime != null && Encore.Utilities.Utility.IsSqlDateTime(xmlNodeEndTime.InnerText.Trim()))  //device writes in UTC, is passed in here as Unspecified
                             {
                                 therapySessionEnd = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeEndTime.InnerText.Trim()), tzOffset);        
                                 sessionDuration = therapySessionEnd - therapySessionStart;

@@ -57,7 +57,7 @@ namespace Zentevik.Obtedex.TherapyParsing.XmlEncorePro
                             therapySession = new TherapySession(dtBeginTime);
 
                             xmlNodeSessionEndTime = Encore.Utilities.Utility.GetChildNode(nodeVCEL, "ET");
-                            if (Encore.Utilities.Utility.IsSqlDateTime(xmlNodeSessionEndTime.InnerText.Trim()) == true)
+                            if (xmlNodeSessionEndTime != null && Encore.Utilities.Utility.IsSqlDateTime(xmlNodeSessionEndTime.InnerText.Trim()) == true)
                             {
                                 dtEndTime = Encore.Utilities.Utility.ToUTCTime(Convert.ToDateTime(xmlNodeSessionEndTime.InnerText.Trim()), tzOffset);
                                 sessionDuration = dtEndTime - dtBeginTime;

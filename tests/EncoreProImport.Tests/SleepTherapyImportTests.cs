@@ -59,6 +59,9 @@ namespace EncoreProImport.Tests
             // a STEL without a mode has no summary of its own
             download = TestData.Import(TestData.Load("SleepTherapy.xml", "<TMT>3</TMT><AI>", "<AI>"));
             Assert.Empty(download.ShortTermSessions[1].Statistics);
+
+            // a STEL without an ET gives no session and costs none of the others
+            Assert.Single(TestData.Import(TestData.Load("SleepTherapy.xml", "<ET>2026-01-07T04:00:00</ET><TMT>3</TMT><AI>", "<TMT>3</TMT><AI>")).ShortTermSessions);
         }
 
         [Fact]
@@ -90,6 +93,9 @@ namespace EncoreProImport.Tests
             // a STEL2 without a mode gets no summary, only its histogram
             session = TestData.Import(TestData.Load("SleepTherapy2.xml", "<TMT>5</TMT><VBM>", "<VBM>")).ShortTermSessions.Single();
             Assert.IsType<PressureHistogram>(Assert.Single(session.Statistics));
+
+            // a STEL2 without an ET gives no session and costs none of the others
+            Assert.Single(TestData.Import(TestData.Load("SleepTherapy2.xml", "<SH>", "<STEL2><ST>2026-01-07T22:00:00</ST><TMT>5</TMT></STEL2><SH>")).ShortTermSessions);
         }
     }
 }

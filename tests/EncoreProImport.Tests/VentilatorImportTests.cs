@@ -51,6 +51,9 @@ namespace EncoreProImport.Tests
             Assert.Empty(download.ShortTermSessions[1].Statistics);
             Assert.Empty(download.ShortTermSessions[1].EventLog);
             Assert.Equal(TherapyEventType.ObstructiveApnea, download.ShortTermSessions[0].EventLog.OfType<TherapyEvent>().Single().Type);
+
+            // a VCEL without an ET gives no session and costs none of the others
+            Assert.Single(TestData.Import(TestData.Load("Ventilator.xml", "<ET>2026-01-07T05:00:00</ET>", "")).ShortTermSessions);
         }
 
         [Fact]
@@ -80,6 +83,9 @@ namespace EncoreProImport.Tests
 
             // a C12CEL without a mode gets no summary
             Assert.Empty(TestData.Import(TestData.Load("CDB12.xml", "<TMT>21</TMT><ABR>", "<ABR>")).ShortTermSessions.Single().Statistics);
+
+            // a C12CEL without an ET gives no session and costs none of the others
+            Assert.Single(TestData.Import(TestData.Load("CDB12.xml", "<C12CEL>", "<C12CEL><ST>2026-01-07T22:00:00</ST><TMT>21</TMT></C12CEL><C12CEL>")).ShortTermSessions);
         }
     }
 }
